@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using DraleTecCore.Models.ClinicSection;
+
+namespace DoctorService.ClinicSection
+{
+    public interface IClinicService : IBaseService
+    {
+        Task<ClinicViewModel> GetById(int clinicId);
+
+        /// <summary>
+        /// Returns the clinic's stored config entries as an untyped object.
+        /// </summary>
+        Task<object> GetConfig(int clinicId);
+    }
+}

@@ -1,0 +1,104 @@
+using DoctorModel.MedicalOperationSection.CosmeticSection;
+using DoctorModel.MedicalOperationSection.CosmeticSection.Lookup;
+using DraleTecCommonHelper.MedicalOperationSection;
+using DraleTecModel;
+using DraleTecModel.MedicalOperationSection.CosmeticSection;
+using DraleTecCore.Enums.Table;
+using AutoMapper;
+using Chronicle.Services;
+using DraleTecCore.Interface;
+using DraleTecCore.Models.MedicalOperationSection.CosmeticSection;
+using DraleTecModel.MedicalOperationSection;
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Threading.Tasks;
+using DraleTecCore.Enums;
+using DraleTecCommonHelper.MedicalOperationSection.CosmeticSection;
+
+namespace DoctorService.MedicalOperationSection.CosmeticSection
+{
+    public interface IMP_LaserService : IBaseMedicalFollowupService<MP_Laser, MP_LaserViewModel, MP_LaserPageModel>
+    {
+    }
+
+    /// <summary>
+    /// Doctor-facing service for laser follow-ups; it has the same shape as the procedure service
+    /// but works through the laser helper.
+    /// </summary>
+    public class MP_LaserService : BaseMedicalFollowupService<MP_Laser, MP_LaserViewModel, MP_LaserPageModel>, IMP_LaserService
+    {
+        private readonly IMP_LaserCommonHelper laserCommonHelper;
+
+        public MP_LaserService(
+            DraleTecContext context,
+            IExternalApiLoggingService externalLogService,
+            IMapper mapper,
+            IErrorLoggingService errorLogger,
+            IHttpContextAccessor httpContextAccessor,
+            IMedicalOperationCommonHelper medicalOperationCommonHelper,
+            IMP_LaserCommonHelper laserCommonHelper) :
+            base(context, externalLogService, mapper, errorLogger, httpContextAccessor, medicalOperationCommonHelper)
+        {
+            // Tags every operation this service handles as a laser treatment for the shared
+            // base-class logic.
+            type = MedicalOperationTypeEnum.Laser;
+            this.laserCommonHelper = laserCommonHelper;
+        }
+
+        public async Task<object> View(int id, int clinicId, string clinicUserId)
+        {
+            try
+            {
+                // Errors are caught below, so callers get null rather than an exception.
+                object entityViewModel = await laserCommonHelper.View(id, clinicId, false);
+
+                return entityViewModel;
+            }
+            catch (Exception ex)
+            {
+                await LogError(ex, id);
+                return null;
+            }
+        }
+
+        public async Task<MP_LaserPageModel> Edit(MP_LaserPageModel model, int clinicId, string doctorUserId)
+        {
+            // A laser edit must target an existing operation; without an id nothing is written.
+            if (!model.MedicalOperation.MedicalOperationId.HasValue)
+            {
+                return null;
+            }
+
+            // The operation edit and the laser edit share one transaction, so a failure in either
+            // leaves neither saved.
+            var transaction = db.Database.BeginTransaction();
+
+            try
+            {
+                var data = await EditMedicalOperation(model.MedicalOperation, clinicId, doctorUserId);
+
+                await laserCommonHelper.Edit(model, data.MedicalOperationId, UserTypeEnum.Doctor, clinicId, doctorUserId);
+
+                await transaction.CommitAsync();
+
+                // Runs after commit, so a failed reload does not roll back data that is already
+                // saved.
+                var pageModel = await GetById(data.MedicalOperationId, clinicId, doctorUserId);
+
+                return pageModel;
+            }
+            catch (Exception ex)
+            {
+                // Rollback comes first, then the submitted model is logged and null is returned.
+                await transaction.RollbackAsync();
+                await LogError(ex, model);
+                return null;
+            }
+            finally
+            {
+                transaction?.Dispose();
+            }
+        }
+    }
+}

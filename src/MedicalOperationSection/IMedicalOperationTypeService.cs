@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DraleTecCore.Models.MedicalOperationSection;
+
+namespace DoctorService.MedicalOperationSection
+{
+    public interface IMedicalOperationTypeService : IBaseService
+    {
+        /// <summary>
+        /// Lists operation types with no clinic or user scope.
+        /// </summary>
+        Task<List<MedicalOperationTypeViewModel>> GetAll();
+    }
+}

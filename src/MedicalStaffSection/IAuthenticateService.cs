@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+using DraleTecCore.Models.Security;
+using DraleTecModel.MedicalStaffSection;
+
+namespace DoctorService.MedicalStaffSection
+{
+    public interface IAuthenticateService
+    {
+        /// <summary>
+        /// Two overloads: one checks a token request, the other an already loaded doctor user.
+        /// </summary>
+        Task<IsAuthenticatedModel> IsAuthenticated(TokenRequest request);
+
+        Task<IsAuthenticatedModel> IsAuthenticated(DoctorUser user);
+    }
+}

@@ -1,0 +1,22 @@
+using System.Threading.Tasks;
+using ClinicModel.PatientSection;
+using DraleTecCore.Models;
+using DraleTecCore.Models.PatientSection;
+using DraleTecModel.PatientSection;
+using Microsoft.AspNetCore.Http;
+
+namespace DoctorService.PatientSection
+{
+    public interface IPatientFileService : IBaseBusinessService<PatientFile, PatientFileViewModel>
+    {
+        /// <summary>
+        /// Builds the file's URL using the current HTTP request.
+        /// </summary>
+        Task<string> GetURLByPatientFileID(int patientFileID, HttpRequest request, int clinicId, string clinicUserId);
+
+        /// <summary>
+        /// Paged search over patient files within the clinic.
+        /// </summary>
+        Task<SearchResponseViewModel> Search(PatientFileSearchModel model, int clinicId, string clinicUserId);
+    }
+}
