@@ -2,7 +2,6 @@ using AutoMapper;
 using Chronicle.Services;
 using HealthyPlusCommonHelper;
 using HealthyPlusCore.Enums;
-using HealthyPlusCore.Helper;
 using HealthyPlusCore.Interface;
 using HealthyPlusModel;
 using HealthyPlusModel.Interface;

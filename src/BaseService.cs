@@ -3,8 +3,6 @@ using Chronicle.Services;
 using HealthyPlusCommonHelper;
 using HealthyPlusCore.Models.ClinicSection.ClinicConfig;
 using HealthyPlusModel;
-using HealthyPlusModel.ClinicSection.ClinicConfig;
-using HealthyPlusModel.EnumModel;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using HealthyPlusCore.Enums;

@@ -2,11 +2,11 @@ using System;
 using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCommonHelper.BookingSection;
-using DraleTecCore.Helpers;
-using DraleTecCore.Models;
-using DraleTecCore.Models.BookingSection;
-using DraleTecModel;
+using HealthyPlusCommonHelper.BookingSection;
+using HealthyPlusCore.Helpers;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.BookingSection;
+using HealthyPlusModel;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
@@ -15,7 +15,7 @@ namespace DoctorService.BookingSection
     public class BookingService : BaseService, IBookingService
     {
         private IBookingCommonHelper bookingCommonHelper;
-        public BookingService(DraleTecContext context, IExternalApiLoggingService externalLogService, IMapper mapper, IBookingCommonHelper bookingCommonHelper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(context, externalLogService, mapper, errorLogger, httpContextAccessor)
+        public BookingService(HealthyPlusContext context, IExternalApiLoggingService externalLogService, IMapper mapper, IBookingCommonHelper bookingCommonHelper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(context, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
             this.bookingCommonHelper = bookingCommonHelper;
         }

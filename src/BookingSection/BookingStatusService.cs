@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Models.BookingSection;
-using DraleTecModel;
-using DraleTecModel.BookingSection;
+using HealthyPlusCore.Models.BookingSection;
+using HealthyPlusModel;
+using HealthyPlusModel.BookingSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,7 +14,7 @@ namespace DoctorService.BookingSection
 {
     public class BookingStatusService : BaseService, IBookingStatusService
     {
-        public BookingStatusService(DraleTecContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
+        public BookingStatusService(HealthyPlusContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
 
         }

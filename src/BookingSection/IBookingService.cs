@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models;
-using DraleTecCore.Models.BookingSection;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.BookingSection;
 
 namespace DoctorService.BookingSection
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DraleTecCore.Models.BookingSection;
+using HealthyPlusCore.Models.BookingSection;
 
 namespace DoctorService.BookingSection
 {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Models.ClinicSection;
-using DraleTecModel;
-using DraleTecModel.ClinicSection;
+using HealthyPlusCore.Models.ClinicSection;
+using HealthyPlusModel;
+using HealthyPlusModel.ClinicSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,7 +14,7 @@ namespace DoctorService.ClinicSection
 {
     public class ClinicBranchService : BaseService, IClinicBranchService
     {
-        public ClinicBranchService(DraleTecContext context, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(context, externalLogService, mapper, errorLogger, httpContextAccessor)
+        public ClinicBranchService(HealthyPlusContext context, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(context, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
 
         }

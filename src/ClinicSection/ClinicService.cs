@@ -3,9 +3,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Models.ClinicSection;
-using DraleTecModel;
-using DraleTecModel.ClinicSection;
+using HealthyPlusCore.Models.ClinicSection;
+using HealthyPlusModel;
+using HealthyPlusModel.ClinicSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
@@ -13,7 +13,7 @@ namespace DoctorService.ClinicSection
 {
     public class ClinicService : BaseService, IClinicService
     {
-        public ClinicService(DraleTecContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
+        public ClinicService(HealthyPlusContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
 
         }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DraleTecCore.Models.ClinicSection;
+using HealthyPlusCore.Models.ClinicSection;
 
 namespace DoctorService.ClinicSection
 {

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.ClinicSection;
+using HealthyPlusCore.Models.ClinicSection;
 
 namespace DoctorService.ClinicSection
 {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Models.DeviceSection;
-using DraleTecModel;
-using DraleTecModel.DeviceSection;
+using HealthyPlusCore.Models.DeviceSection;
+using HealthyPlusModel;
+using HealthyPlusModel.DeviceSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,7 +14,7 @@ namespace DoctorService.DeviceSection
 {
     public class DeviceService : BaseService, IDeviceService
     {
-        public DeviceService(DraleTecContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
+        public DeviceService(HealthyPlusContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
 
         }

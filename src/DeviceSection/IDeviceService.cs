@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DraleTecCore.Models.DeviceSection;
+using HealthyPlusCore.Models.DeviceSection;
 
 namespace DoctorService.DeviceSection
 {

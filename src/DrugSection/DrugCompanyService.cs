@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
 using DoctorModel.DrugSection;
-using DraleTecModel;
-using DraleTecModel.DrugSection;
+using HealthyPlusModel;
+using HealthyPlusModel.DrugSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 
@@ -15,7 +15,7 @@ namespace DoctorService.DrugSection
 {
     public class DrugCompanyService : BaseService, IDrugCompanyService
     {
-        public DrugCompanyService(DraleTecContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
+        public DrugCompanyService(HealthyPlusContext db, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
 
         }

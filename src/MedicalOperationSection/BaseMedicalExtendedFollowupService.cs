@@ -1,5 +1,4 @@
 using Chronicle.Services;
-using HealthyPlusCommonHelper.DoctorSection;
 using HealthyPlusCommonHelper.MedicalOperationSection;
 using HealthyPlusCore.Interface;
 using HealthyPlusCore.Models.MedicalOperationSection;

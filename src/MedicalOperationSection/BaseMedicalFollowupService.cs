@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ClinicModel.AppointmentSection;
-using ClinicModel.ClinicSection;
-using DoctorModel.DoctorSection;
 using DoctorModel.MedicalOperationSection;
 using HealthyPlusCommonHelper.MedicalOperationSection;
 using HealthyPlusCore.Interface;

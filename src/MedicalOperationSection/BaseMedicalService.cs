@@ -8,6 +8,8 @@ using HealthyPlusCore.Models.SystemSection;
 using HealthyPlusModel;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using HealthyPlusModel.MedicalStaffSection;
+using System.Linq.Expressions;
 
 namespace DoctorService.MedicalOperationSection
 {
@@ -62,6 +64,32 @@ namespace DoctorService.MedicalOperationSection
             // Only a user id present in DoctorUsers counts as a doctor; everyone else is a
             // secretary.
             return await db.DoctorUsers.AnyAsync(s => s.Id == userId) ? UserTypeEnum.Doctor : UserTypeEnum.Secretary;
+        }
+
+        protected async Task<int?> TryResolveDoctorIdByProperty(string propertyName, string doctorUserId)
+        {
+            // Reflection lets this work whichever of the candidate property names Doctor actually
+            // has. A name Doctor lacks returns null, and the caller then tries the next name.
+            var property = typeof(Doctor).GetProperty(propertyName);
+            if (property == null)
+            {
+                return null;
+            }
+
+            var parameter = Expression.Parameter(typeof(Doctor), "s");
+            var departmentProperty = Expression.PropertyOrField(parameter, propertyName);
+            // The constant is typed to the property's own type so Expression.Equal sees matching
+            // operand types. The result is a plain lambda that EF Core can translate to SQL.
+            var departmentConstant = Expression.Constant(doctorUserId, property.PropertyType);
+            var body = Expression.Equal(departmentProperty, departmentConstant);
+            var lambda = Expression.Lambda<Func<Doctor, bool>>(body, parameter);
+
+            // With no match, FirstOrDefaultAsync on the projected id gives the default, 0, not
+            // null. That is why callers treat any value not above 0 as "not found".
+            return await db.Doctors
+                .Where(lambda)
+                .Select(s => s.DoctorId)
+                .FirstOrDefaultAsync();
         }
     }
 }

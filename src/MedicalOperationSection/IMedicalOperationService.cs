@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models;
-using DraleTecCore.Models.MedicalOperationSection;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.MedicalOperationSection;
 
 namespace DoctorService.MedicalOperationSection
 {

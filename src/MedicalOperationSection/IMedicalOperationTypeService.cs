@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DraleTecCore.Models.MedicalOperationSection;
+using HealthyPlusCore.Models.MedicalOperationSection;
 
 namespace DoctorService.MedicalOperationSection
 {

@@ -53,6 +53,31 @@ namespace DoctorService.MedicalOperationSection
             }
         }
 
+        public async Task<SearchResponseViewModel> SuggestByTerm(SuggestSearchModel model, int clinicId, string doctorUserId)
+        {
+            try
+            {
+                // Earlier notes of the clinic's operations, each text once, to offer while typing.
+                var notes = db.MedicalOperations
+                    .Where(s => s.ClinicId == clinicId
+                        && (model.MedicalOperationTypeId == null || s.MedicalOperationTypeId == model.MedicalOperationTypeId)
+                        && s.Notes != null && s.Notes != ""
+                        && (string.IsNullOrEmpty(model.Term) || s.Notes.Contains(model.Term)))
+                    .Select(s => s.Notes)
+                    .Distinct();
+                return new SearchResponseViewModel
+                {
+                    Total = await notes.CountAsync(),
+                    Data = await notes.OrderBy(s => s).Skip(model.Skip).Take(model.Take).ToListAsync()
+                };
+            }
+            catch (Exception ex)
+            {
+                await LogError(ex, model);
+                return null;
+            }
+        }
+
         public async Task<object> CheckPreviousMedicalOperation(int type, int patientId, int clinicId, string doctorUserId)
         {
             try

@@ -9,7 +9,6 @@ using DoctorModel;
 using DoctorModel.MedicalStaffSection;
 using HealthyPlusCommonHelper;
 using HealthyPlusCore.Models.Security;
-using HealthyPlusCore.Responses;
 using HealthyPlusModel.MedicalStaffSection;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;

@@ -39,7 +39,7 @@ namespace DoctorService.MedicalStaffSection
             IsValidUserModel validUser = new IsValidUserModel();
             var user = await db.DoctorUsers.FirstOrDefaultAsync(s => s.UserName == username || s.Email == username) ?? throw new Exception("Doctor User Not Found");
             
-            if ((!(await ClinicConfig<DoctorConfig>(user.ClinicId, ClinicConfigTypeEnum.Doctor)).EnableLogin))
+            if ((!(await ClinicConfig<DoctorConfig>(user.ClinicId, ClinicConfigTypeEnum.DoctorConfig)).EnableLogin))
             {
                 return validUser;
             }
@@ -97,7 +97,7 @@ namespace DoctorService.MedicalStaffSection
             {
                 doctor = await db.DoctorUsers.FirstOrDefaultAsync(s => s.Id == refreshToken.DoctorId) ?? throw new Exception("Doctor User Not Found");
 
-                if ((!(await ClinicConfig<DoctorConfig>(doctor.ClinicId, ClinicConfigTypeEnum.Doctor)).EnableLogin))
+                if ((!(await ClinicConfig<DoctorConfig>(doctor.ClinicId, ClinicConfigTypeEnum.DoctorConfig)).EnableLogin))
                 {
                     return null;
                 }

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.Security;
-using DraleTecModel.MedicalStaffSection;
+using HealthyPlusCore.Models.Security;
+using HealthyPlusModel.MedicalStaffSection;
 
 namespace DoctorService.MedicalStaffSection
 {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DoctorModel.MedicalStaffSection;
-using DraleTecCore.Models.ClinicSection;
-using DraleTecCore.Models.Security;
-using DraleTecModel.MedicalStaffSection;
+using HealthyPlusCore.Models.ClinicSection;
+using HealthyPlusCore.Models.Security;
+using HealthyPlusModel.MedicalStaffSection;
 
 namespace DoctorService.MedicalStaffSection
 {
@@ -37,7 +37,7 @@ namespace DoctorService.MedicalStaffSection
         /// <summary>
         /// Returns the operation types linked to this doctor user as enum values.
         /// </summary>
-        Task<List<DraleTecCore.Enums.Table.MedicalOperationTypeEnum>> GetDoctorMedicalOperationType(string doctorUserId);
+        Task<List<HealthyPlusCore.Enums.Table.MedicalOperationTypeEnum>> GetDoctorMedicalOperationType(string doctorUserId);
 
 
         Task<bool> UpdatePhoto(UpdateUserPhotoModel model, int clinicId, string userId);

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Collections.Generic;
 using DoctorModel.MedicineSection;
 using Microsoft.EntityFrameworkCore;
-using DoctorModel.Dtos;
 
 namespace DoctorService.MedicineSection
 {

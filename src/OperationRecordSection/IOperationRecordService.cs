@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models;
+using HealthyPlusCore.Models;
 using DoctorModel.OperationRecordSection;
 
 namespace DoctorService.OperationRecordSection

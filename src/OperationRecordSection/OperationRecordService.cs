@@ -11,7 +11,6 @@ using HealthyPlusModel;
 using HealthyPlusModel.OperationRecordSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using HealthyPlusServices;
 
 namespace DoctorService.OperationRecordSection
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DraleTecCore.Models.OperationSection;
+using HealthyPlusCore.Models.OperationSection;
 
 namespace DoctorService.OperationSection
 {

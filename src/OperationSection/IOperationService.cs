@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DraleTecCore.Models;
-using DraleTecCore.Models.OperationSection;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.OperationSection;
 
 namespace DoctorService.OperationSection
 {

@@ -9,9 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Chronicle.Services;
-using Chronicle.Models;
 using Microsoft.Extensions.Options;
-using HealthyPlusCommonHelper.Extensions;
 using HealthyPlusModel.OperationSection;
 
 namespace DoctorService.OperationSection

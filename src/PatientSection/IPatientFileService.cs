@@ -1,8 +1,7 @@
 using System.Threading.Tasks;
-using ClinicModel.PatientSection;
-using DraleTecCore.Models;
-using DraleTecCore.Models.PatientSection;
-using DraleTecModel.PatientSection;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.PatientSection;
+using HealthyPlusModel.PatientSection;
 using Microsoft.AspNetCore.Http;
 
 namespace DoctorService.PatientSection

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using DoctorModel.PatientSection;
-using DraleTecCore.Models;
-using DraleTecCore.Models.PatientSection;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.PatientSection;
 
 namespace DoctorService.PatientSection
 {
@@ -14,7 +14,7 @@ namespace DoctorService.PatientSection
         /// <summary>
         /// Pages through patients who have operation records in the clinic.
         /// </summary>
-        Task<DraleTecCore.Models.SearchResponseViewModel> PatientsHaveOperationRecords(PatientOperationRecordSearchModel model, int clinicId, string doctorUserId);
+        Task<HealthyPlusCore.Models.SearchResponseViewModel> PatientsHaveOperationRecords(PatientOperationRecordSearchModel model, int clinicId, string doctorUserId);
 
         Task<object> PatientSummary(int patientId,int clinicId, string clinicUserId);
 

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models;
-using DraleTecCore.Models.StockTransactionSection;
+using HealthyPlusCore.Models;
+using HealthyPlusCore.Models.StockTransactionSection;
 
 namespace DoctorService.StockTransactionSection
 {

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Chronicle.Services;
 using HealthyPlusCommonHelper.StockConsumptionSection;
-using HealthyPlusCore.Enums.StockTransactionSection;
 using HealthyPlusCore.Models;
 using HealthyPlusCore.Models.StockTransactionSection;
 using HealthyPlusModel;

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.MedicalOperationSection.AntenatalSection;
-using DraleTecModel.MedicalOperationSection.AntenatalSection;
+using HealthyPlusCore.Models.MedicalOperationSection.AntenatalSection;
+using HealthyPlusModel.MedicalOperationSection.AntenatalSection;
 
 namespace DoctorService.MedicalOperationSection.AntenatalSection
 {
@@ -8,7 +8,7 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
     /// Antenatal follow-up service; these Edit, Insert and GetById members work on the whole page
     /// model rather than single visits, scoped by clinic and doctor user.
     /// </summary>
-    public interface IMP_AntenatalCareService : DraleTecCore.Interface.IBaseMedicalFollowupService<MP_AntenatalCare, MP_AntenatalCareVisitViewModel, MP_AntenatalCarePageModel>
+    public interface IMP_AntenatalCareService : HealthyPlusCore.Interface.IBaseMedicalFollowupService<MP_AntenatalCare, MP_AntenatalCareVisitViewModel, MP_AntenatalCarePageModel>
     {
         Task<MP_AntenatalCarePageModel> Edit(MP_AntenatalCarePageModel model, int clinicId, string doctorUserId);
 

@@ -6,27 +6,21 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using AutoMapper;
 using Chronicle.Services;
-using DoctorModel.DoctorSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage;
-using ClinicModel;
 using HealthyPlusCommonHelper;
-using HealthyPlusCommonHelper.HealthyPlusHelper;
 using HealthyPlusCommonHelper.MedicalOperationSection;
 using HealthyPlusCore.Enums.Table;
 using HealthyPlusCore.Interface;
-using HealthyPlusCore.Models.HealthyPlusSection;
 using HealthyPlusCore.Models.MedicalOperationSection;
 using HealthyPlusCore.Models.MedicalOperationSection.AntenatalSection;
-using HealthyPlusCore.Models.MedicalOperationSection.ConsultationSection;
 using HealthyPlusModel;
 using HealthyPlusModel.MedicalOperationSection;
 using HealthyPlusModel.MedicalOperationSection.AntenatalSection;
 using HealthyPlusModel.MedicalStaffSection;
 using HealthyPlusCore.Enums;
-using HealthyPlusModel.MedicalOperationSection.ConsultationSection;
 using HealthyPlusModel.PatientSection;
 
 namespace DoctorService.MedicalOperationSection.AntenatalSection
@@ -458,32 +452,6 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
             }
 
             return null;
-        }
-
-        private async Task<int?> TryResolveDoctorIdByProperty(string propertyName, string doctorUserId)
-        {
-            // Reflection lets this work whichever of the candidate property names Doctor actually
-            // has. A name Doctor lacks returns null, and the caller then tries the next name.
-            var property = typeof(Doctor).GetProperty(propertyName);
-            if (property == null)
-            {
-                return null;
-            }
-
-            var parameter = Expression.Parameter(typeof(Doctor), "s");
-            var departmentProperty = Expression.PropertyOrField(parameter, propertyName);
-            // The constant is typed to the property's own type so Expression.Equal sees matching
-            // operand types. The result is a plain lambda that EF Core can translate to SQL.
-            var departmentConstant = Expression.Constant(doctorUserId, property.PropertyType);
-            var body = Expression.Equal(departmentProperty, departmentConstant);
-            var lambda = Expression.Lambda<Func<Doctor, bool>>(body, parameter);
-
-            // With no match, FirstOrDefaultAsync on the projected id gives the default, 0, not
-            // null. That is why callers treat any value not above 0 as "not found".
-            return await db.Doctors
-                .Where(lambda)
-                .Select(s => s.DoctorId)
-                .FirstOrDefaultAsync();
         }
     }
 }

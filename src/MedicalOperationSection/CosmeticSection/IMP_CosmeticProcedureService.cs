@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.MedicalOperationSection.CosmeticSection;
-using DraleTecModel.MedicalOperationSection.CosmeticSection;
+using HealthyPlusCore.Models.MedicalOperationSection.CosmeticSection;
+using HealthyPlusModel.MedicalOperationSection.CosmeticSection;
 
 namespace DoctorService.MedicalOperationSection.CosmeticSection
 {
-    public interface IMP_CosmeticProcedureService : DraleTecCore.Interface.IBaseMedicalFollowupService<MP_CosmeticProcedureFollowup, CosmeticProcedureFollowupViewModel, MP_CosmeticProcedurePageModel>
+    public interface IMP_CosmeticProcedureService : HealthyPlusCore.Interface.IBaseMedicalFollowupService<MP_CosmeticProcedureFollowup, CosmeticProcedureFollowupViewModel, MP_CosmeticProcedurePageModel>
     {
         /// <summary>
         /// Returns a view of one cosmetic procedure record; the user here is named as a clinic user

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.MedicalOperationSection.CosmeticSection;
-using DraleTecModel.MedicalOperationSection.CosmeticSection;
+using HealthyPlusCore.Models.MedicalOperationSection.CosmeticSection;
+using HealthyPlusModel.MedicalOperationSection.CosmeticSection;
 
 namespace DoctorService.MedicalOperationSection.CosmeticSection
 {
-    public interface IMP_LaserService : DraleTecCore.Interface.IBaseMedicalFollowupService<MP_Laser, MP_LaserViewModel, MP_LaserPageModel>
+    public interface IMP_LaserService : HealthyPlusCore.Interface.IBaseMedicalFollowupService<MP_Laser, MP_LaserViewModel, MP_LaserPageModel>
     {
         /// <summary>
         /// Returns a view of one laser record; Edit takes the whole laser page model.

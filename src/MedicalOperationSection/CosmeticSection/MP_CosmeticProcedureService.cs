@@ -1,31 +1,23 @@
 using DoctorModel.MedicalOperationSection.CosmeticSection;
 using DoctorModel.MedicalOperationSection.CosmeticSection.Lookup;
-using DraleTecCommonHelper.MedicalOperationSection;
-using DraleTecModel;
-using DraleTecModel.MedicalOperationSection.CosmeticSection;
-using DraleTecCore.Enums.Table;
+using HealthyPlusCommonHelper.MedicalOperationSection;
+using HealthyPlusModel;
+using HealthyPlusModel.MedicalOperationSection.CosmeticSection;
+using HealthyPlusCore.Enums.Table;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Interface;
-using DraleTecCore.Models.MedicalOperationSection.CosmeticSection;
-using DraleTecModel.MedicalOperationSection;
+using HealthyPlusCore.Interface;
+using HealthyPlusCore.Models.MedicalOperationSection.CosmeticSection;
+using HealthyPlusModel.MedicalOperationSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Threading.Tasks;
-using DraleTecCore.Enums;
-using DraleTecCommonHelper.MedicalOperationSection.CosmeticSection;
+using HealthyPlusCore.Enums;
+using HealthyPlusCommonHelper.MedicalOperationSection.CosmeticSection;
 
 namespace DoctorService.MedicalOperationSection.CosmeticSection
 {
-    /// <summary>
-    /// Contract for the doctor-side cosmetic procedure follow-up service; it adds nothing beyond
-    /// the shared follow-up members.
-    /// </summary>
-    public interface IMP_CosmeticProcedureService : IBaseMedicalFollowupService<MP_CosmeticProcedureFollowup, CosmeticProcedureFollowupViewModel, MP_CosmeticProcedurePageModel>
-    {
-    }
-
     /// <summary>
     /// Doctor-facing service for cosmetic procedure follow-ups; record loading and saving go
     /// through the procedure helper, and the base class handles the parent medical operation.
@@ -35,7 +27,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
         private readonly IMP_CosmeticProcedureCommonHelper procedureCommonHelper;
 
         public MP_CosmeticProcedureService(
-            DraleTecContext context,
+            HealthyPlusContext context,
             IExternalApiLoggingService externalLogService,
             IMapper mapper,
             IErrorLoggingService errorLogger,

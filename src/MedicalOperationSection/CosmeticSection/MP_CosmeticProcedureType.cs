@@ -1,12 +1,11 @@
 using DoctorModel.MedicalOperationSection.CosmeticSection.Lookup;
-using DraleTecModel;
-using DraleTecModel.MedicalOperationSection.CosmeticSection.Lookup;
+using HealthyPlusModel;
+using HealthyPlusModel.MedicalOperationSection.CosmeticSection.Lookup;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Enums;
-using DraleTecCore.Interface;
-using DraleTecCore.Models.MedicalOperationSection.CosmeticSection.Lookup;
-using DraleTecModel.MedicalOperationSection;
+using HealthyPlusCore.Enums;
+using HealthyPlusCore.Interface;
+using HealthyPlusModel.MedicalOperationSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
@@ -28,7 +27,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
         /// type.
         /// </summary>
         public MP_CosmeticProcedureTypeService(
-            DraleTecContext db,
+            HealthyPlusContext db,
             IExternalApiLoggingService externalLogService,
             IMapper mapper,
             IErrorLoggingService errorLogger,

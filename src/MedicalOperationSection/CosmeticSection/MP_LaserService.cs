@@ -1,27 +1,23 @@
 using DoctorModel.MedicalOperationSection.CosmeticSection;
 using DoctorModel.MedicalOperationSection.CosmeticSection.Lookup;
-using DraleTecCommonHelper.MedicalOperationSection;
-using DraleTecModel;
-using DraleTecModel.MedicalOperationSection.CosmeticSection;
-using DraleTecCore.Enums.Table;
+using HealthyPlusCommonHelper.MedicalOperationSection;
+using HealthyPlusModel;
+using HealthyPlusModel.MedicalOperationSection.CosmeticSection;
+using HealthyPlusCore.Enums.Table;
 using AutoMapper;
 using Chronicle.Services;
-using DraleTecCore.Interface;
-using DraleTecCore.Models.MedicalOperationSection.CosmeticSection;
-using DraleTecModel.MedicalOperationSection;
+using HealthyPlusCore.Interface;
+using HealthyPlusCore.Models.MedicalOperationSection.CosmeticSection;
+using HealthyPlusModel.MedicalOperationSection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Threading.Tasks;
-using DraleTecCore.Enums;
-using DraleTecCommonHelper.MedicalOperationSection.CosmeticSection;
+using HealthyPlusCore.Enums;
+using HealthyPlusCommonHelper.MedicalOperationSection.CosmeticSection;
 
 namespace DoctorService.MedicalOperationSection.CosmeticSection
 {
-    public interface IMP_LaserService : IBaseMedicalFollowupService<MP_Laser, MP_LaserViewModel, MP_LaserPageModel>
-    {
-    }
-
     /// <summary>
     /// Doctor-facing service for laser follow-ups; it has the same shape as the procedure service
     /// but works through the laser helper.
@@ -31,7 +27,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
         private readonly IMP_LaserCommonHelper laserCommonHelper;
 
         public MP_LaserService(
-            DraleTecContext context,
+            HealthyPlusContext context,
             IExternalApiLoggingService externalLogService,
             IMapper mapper,
             IErrorLoggingService errorLogger,

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.MedicalOperationSection.InfertilitySection;
-using DraleTecModel.MedicalOperationSection.InfertilitySection;
+using HealthyPlusCore.Models.MedicalOperationSection.InfertilitySection;
+using HealthyPlusModel.MedicalOperationSection.InfertilitySection;
 
 namespace DoctorService.MedicalOperationSection.InfertilitySection
 {
-    public interface IMP_FollowUpInfertilityService : DraleTecCore.Interface.IBaseMedicalFollowupService<MP_FollowUpInfertility, MP_FollowUpInfertilityVisitViewModel, MP_FollowUpInfertilityPageModel>
+    public interface IMP_FollowUpInfertilityService : HealthyPlusCore.Interface.IBaseMedicalFollowupService<MP_FollowUpInfertility, MP_FollowUpInfertilityVisitViewModel, MP_FollowUpInfertilityPageModel>
     {
         /// <summary>
         /// Infertility follow-up service; these members handle the full page model, with clinic and

@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
-using DraleTecCore.Models.MedicalOperationSection.InfertilitySection;
-using DraleTecModel.MedicalOperationSection.InfertilitySection;
+using HealthyPlusCore.Models.MedicalOperationSection.InfertilitySection;
+using HealthyPlusModel.MedicalOperationSection.InfertilitySection;
 
 namespace DoctorService.MedicalOperationSection.InfertilitySection
 {
-    public interface IMP_InfertilitySheetService : DraleTecCore.Interface.IBaseMedicalFollowupService<MP_InfertilitySheet, MP_InfertilitySheetFolliculometryViewModel, MP_InfertilitySheetPageModel>
+    public interface IMP_InfertilitySheetService : HealthyPlusCore.Interface.IBaseMedicalFollowupService<MP_InfertilitySheet, MP_InfertilitySheetFolliculometryViewModel, MP_InfertilitySheetPageModel>
     {
         /// <summary>
         /// Infertility sheet service, built around folliculometry visits; Edit, Insert and GetById

@@ -1,8 +1,6 @@
 using AutoMapper;
 using Chronicle.Services;
-using DoctorService.Interfaces;
 using HealthyPlusCommonHelper.MedicalOperationSection;
-using HealthyPlusCore.Models.CommonModels;
 using HealthyPlusCore.Models.MedicalOperationSection.InfertilitySection;
 using HealthyPlusCore.Models.PatientSection;
 using HealthyPlusModel;
@@ -202,49 +200,6 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
                 return doctorId;
 
             return null;
-        }
-
-        /// <summary>
-        /// Attempts to resolve doctor id using a specific property
-        /// on Doctor entity.
-        /// </summary>
-        /// <param name="propertyName">
-        /// Doctor entity property name used for matching.
-        /// </param>
-        /// <param name="doctorUserId">
-        /// Authenticated doctor user id.
-        /// </param>
-        /// <returns>
-        /// Doctor id if found, otherwise zero.
-        /// </returns>
-        private async Task<int?> TryResolveDoctorIdByProperty(string propertyName, string doctorUserId)
-        {
-            // The predicate is built from a property name at run time; Expression.Property throws
-            // if Doctor has no property of that name, and Expression.Equal throws if its type does
-            // not match a string constant. Either exception propagates to the caller.
-            System.Linq.Expressions.ParameterExpression parameter =
-                System.Linq.Expressions.Expression.Parameter(typeof(Doctor), "s");
-
-            System.Linq.Expressions.MemberExpression left =
-                System.Linq.Expressions.Expression.Property(parameter, propertyName);
-
-            System.Linq.Expressions.ConstantExpression right =
-                System.Linq.Expressions.Expression.Constant(doctorUserId);
-
-            System.Linq.Expressions.BinaryExpression body =
-                System.Linq.Expressions.Expression.Equal(left, right);
-
-            System.Linq.Expressions.Expression<Func<Doctor, bool>> predicate =
-                System.Linq.Expressions.Expression.Lambda<Func<Doctor, bool>>(body, parameter);
-
-            // FirstOrDefaultAsync on a non-nullable int yields 0 when no doctor matches, so
-            // callers test for a value greater than zero rather than for null.
-            int doctorId = await db.Doctors
-                .Where(predicate)
-                .Select(s => s.DoctorId)
-                .FirstOrDefaultAsync();
-
-            return doctorId;
         }
 
         #endregion Private Helpers

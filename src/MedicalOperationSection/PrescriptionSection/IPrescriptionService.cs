@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DoctorModel.MedicalOperationSection.PrescriptionSection;
-using DraleTecModel.MedicalOperationSection.PrescriptionSection;
+using HealthyPlusModel.MedicalOperationSection.PrescriptionSection;
 
 namespace DoctorService.MedicalOperationSection.PrescriptionSection
 {

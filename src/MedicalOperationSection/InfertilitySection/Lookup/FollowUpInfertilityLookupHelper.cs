@@ -24,7 +24,7 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection.Lookup
             DbSet<TEntity> dbSet,
             int clinicId,
             string name)
-            where TEntity : class, IClinicInterface
+            where TEntity : class, INameInterface
         {
             // Matches the already trimmed name exactly, so the caller must normalize before
             // calling.
@@ -42,7 +42,7 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection.Lookup
             string name,
             int currentId,
             string idPropertyName)
-            where TEntity : class, IClinicInterface
+            where TEntity : class, INameInterface
         {
             return await dbSet.AnyAsync(item =>
                 item.ClinicId == clinicId &&

@@ -1,0 +1,9 @@
+namespace DoctorService
+{
+    /// <summary>
+    /// Marks the doctor-side services that stand on BaseService.
+    /// </summary>
+    public interface IBaseService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using DoctorModel.MedicineSection;
+using HealthyPlusModel.MedicineSection;
+
+namespace DoctorService.MedicineSection
+{
+    public interface IMedicineDoseService : IBaseBusinessService<MedicineDose, MedicineDoseViewModel>
+    {
+    }
+}
