@@ -44,8 +44,8 @@ namespace DoctorService.MedicalOperationSection
         {
             try
             {
-                // The extended entity and its MedicalOperation share the same id value, so one id
-                // is looked up in both tables.
+                // The extended entity is found by its MedicalOperationId, so one id is looked up
+                // in both tables.
                 T1 entity = await GetById(id, clinicId) ?? throw new Exception("Extended Medical Operation With Id " + id + " Not Found");
 
                 MedicalOperation medicalOperation = await db.MedicalOperations.FirstOrDefaultAsync(s => s.MedicalOperationId == id) ?? throw new Exception("Medical Operation With Id " + id + " Not Found");
@@ -160,10 +160,9 @@ namespace DoctorService.MedicalOperationSection
         }
         private async Task<T1> GetById(int id, int clinicId)
         {
-            // The key property is found by convention as the entity type name plus "Id", so T1
-            // must expose such a property of type int or Expression.Property/Equal throw at
-            // runtime.
-            var item = await db.Set<T1>().FirstOrDefaultAsync(BuildCondition(typeof(T1).Name + "Id", id));
+            // The id is the medical operation's: the extended entity has its own key, so it is
+            // found by its MedicalOperationId.
+            var item = await db.Set<T1>().FirstOrDefaultAsync(s => s.MedicalOperationId == id);
             // Clinic is checked after loading, so a row of another clinic is reported the same as
             // a missing one.
             if (item == null || item.ClinicId != clinicId)
