@@ -21,6 +21,12 @@ namespace HealthyPlusCommonHelper.MedicalOperationSection
         public async Task<MedicalOperation> InsertMedicalOperation(MedicalOperation entity, MedicalOperationTypeEnum type, UserTypeEnum userType, int clinicId, string userId)
         {
             entity.MedicalOperationTypeId = (int)type;
+            // An operation given no branch goes to the clinic's first branch.
+            if (entity.ClinicBranchId == 0)
+            {
+                entity.ClinicBranchId = await db.ClinicBranches.Where(s => s.ClinicId == clinicId)
+                    .OrderBy(s => s.ClinicBranchId).Select(s => s.ClinicBranchId).FirstOrDefaultAsync();
+            }
             entity = await Set4C(entity, clinicId, userId);
             entity.CreatedByType = userType;
             await db.MedicalOperations.AddAsync(entity);

@@ -162,7 +162,7 @@ namespace DoctorService.MedicalOperationSection
         {
             // The id is the medical operation's: the extended entity has its own key, so it is
             // found by its MedicalOperationId.
-            var item = await db.Set<T1>().FirstOrDefaultAsync(s => s.MedicalOperationId == id);
+            var item = await db.Set<T1>().FirstOrDefaultAsync(BuildCondition("MedicalOperationId", id));
             // Clinic is checked after loading, so a row of another clinic is reported the same as
             // a missing one.
             if (item == null || item.ClinicId != clinicId)

@@ -86,7 +86,7 @@ namespace DoctorService.Tests
 
             var sheet = await s.Insert(new MP_DietHistoryViewModel { MedicalOperation = NewOperation(w), CaffeineDaily = "2 cups", Followup = [new() { Weight = 90 }, new() { Weight = 88 }] }, 1, Doc);
             var id = sheet.MedicalOperationId.Value;
-            AssertOperation(sheet.MedicalOperation, MedicalOperationTypeEnum.MP_DietHistory, w.Doctor, null);
+            AssertOperation(sheet.MedicalOperation, MedicalOperationTypeEnum.MP_DietHistory, w.Doctor, w.Branch);
             Assert.Equal("2 cups", sheet.CaffeineDaily);
             Assert.Equal(new double?[] { 90, 88 }, sheet.Followup.Select(f => f.Weight));
             Assert.Null(await s.GetById(id, 2, Doc));
