@@ -99,7 +99,7 @@ namespace DoctorService.OperationSection
                     (
                     string.IsNullOrEmpty(term) ||
                     (
-                    s.Name.Contains(term) ||
+                    s.Name.ToLower().Contains(term) ||
                     s.Code.ToString().Contains(term)
                     )
                     ))
