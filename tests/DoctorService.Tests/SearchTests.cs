@@ -14,6 +14,7 @@ using HealthyPlusCommonHelper.MedicalOperationSection;
 using HealthyPlusCommonHelper.OperationSection;
 using HealthyPlusCommonHelper.PatientSection;
 using HealthyPlusCommonHelper.StockConsumptionSection;
+using HealthyPlusCore.Models.SystemSection;
 using HealthyPlusCore.Enums;
 using HealthyPlusCore.Enums.Table;
 using HealthyPlusCore.Models;
@@ -280,7 +281,7 @@ namespace DoctorService.Tests
             Add(1, c.Sara, c.Doc, procedure, 2, "Acne peel");
             Add(1, c.Sara, c.Doc, laser, 9, "Mole");
             Add(2, c.Other, c.Doc, laser, 2, "Acne other");
-            var service = new MedicalOperationService(t.Db, t.ExternalLog, t.Mapper, new MedicalOperationCommonHelper(t.Db, t.ExternalLog, t.ErrorLogger, t.Accessor), null, t.ErrorLogger, t.Accessor);
+            var service = new MedicalOperationService(t.Db, t.ExternalLog, t.Mapper, new MedicalOperationCommonHelper(t.Db, t.ExternalLog, t.ErrorLogger, t.Accessor), new ClinicalNoteAiParser(), t.ErrorLogger, t.Accessor);
 
             var found = await service.Search(new MedicalOperationSearchModel { PatientId = c.Sara.PatientId, MedicalOperationTypeId = laser, DateFrom = D(1), DateTo = D(5), Take = 10 }, 1, "doc");
             Assert.Equal($"2:{m2},{m1}", Page(found, "MedicalOperationId"));
