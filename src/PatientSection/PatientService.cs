@@ -74,13 +74,13 @@ namespace DoctorService.PatientSection
                 // The name is normalised the same way SearchName is stored, so the Contains checks
                 // compare like with like.
                 model.PatientName = BaseCommonHelper.SearchName(model.PatientName);
-                // Doctor admins are given id 0 so that the operation-record filter below matches
-                // records stored with DoctorId 0. Other doctors are filtered by their own id. An
-                // unknown doctorUserId throws, which is logged, and the method returns null.
+                // Doctor admins are given id 0, and the operation-record filter below then matches
+                // every doctor's records in the clinic. Other doctors are filtered by their own id.
+                // An unknown doctorUserId throws, which is logged, and the method returns null.
                 int doctorId = (await db.DoctorUsers.Include(d => d.Doctor).FirstOrDefaultAsync(s => s.Id == doctorUserId) ?? throw new Exception("Wrong Doctor User Id")).Doctor.IsDoctorAdmin ? 0 : await GetDoctorId(doctorUserId);
                 // Patient ids are collected first and applied as an IN filter below. Distinct
                 // keeps a patient with several operations from repeating the id.
-                List<int> ids = await db.OperationRecords.Where(s => s.ClinicId == clinicId && s.DoctorId == doctorId
+                List<int> ids = await db.OperationRecords.Where(s => s.ClinicId == clinicId && (doctorId == 0 || s.DoctorId == doctorId)
                 && (model.DateFrom == null || s.OperationDate >= model.DateFrom)
                 && (model.DateTo == null || s.OperationDate <= model.DateTo)).Select(s => s.PatientId).Distinct().ToListAsync();
 
@@ -151,7 +151,12 @@ namespace DoctorService.PatientSection
 
                 List<Patient> include = new List<Patient>();
 
-                var list = await db.Patients.Where(s => s.ClinicId == clinicId && (string.IsNullOrEmpty(term)
+                var list = await db.Patients
+                    .Include(s => s.Country)
+                    .Include(s => s.Town)
+                    .Include(s => s.State)
+                    .Include(s => s.Township)
+                    .Include(s => s.HeardAboutUs).Where(s => s.ClinicId == clinicId && (string.IsNullOrEmpty(term)
                 || s.SearchName.Contains(term) || s.FirstName.Contains(term)
                 || (!string.IsNullOrEmpty(s.SecondName) && s.SecondName.Contains(term))
                 || (!string.IsNullOrEmpty(s.ThirdName) && s.ThirdName.Contains(term))
@@ -163,7 +168,12 @@ namespace DoctorService.PatientSection
                 {
                     // Included ids are still limited to this clinic, so ids from another clinic
                     // are silently dropped.
-                    include = await db.Patients.Where(s => s.ClinicId == clinicId && ids.Contains(s.PatientId)).AsNoTracking().ToListAsync();
+                    include = await db.Patients
+                        .Include(s => s.Country)
+                        .Include(s => s.Town)
+                        .Include(s => s.State)
+                        .Include(s => s.Township)
+                        .Include(s => s.HeardAboutUs).Where(s => s.ClinicId == clinicId && ids.Contains(s.PatientId)).AsNoTracking().ToListAsync();
                 }
 
                 // Explicitly requested patients come first, then up to 20 term matches. Distinct

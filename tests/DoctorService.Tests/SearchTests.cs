@@ -74,19 +74,24 @@ namespace DoctorService.Tests
         [Fact]
         public async Task PatientLookupsStayInTheClinicAndFollowTheDoctorsRights()
         {
-            using var t = new TestDb(foreignKeys: false);
+            using var t = new TestDb();
             var doctor = Doctor(t, 1, "shows", showNumber: true, showPatients: true).DoctorId;
             Doctor(t, 1, "hides", admin: true);
+            var colleague = Doctor(t, 1, "colleague").DoctorId;
             t.Config(1, ClinicConfigTypeEnum.DoctorConfig, "{\"showPatientNumber\":true}");
-            var sara = Patient(t, 1, 1, "Sara Haddad", "0791").PatientId;
+            var saraRow = Patient(t, 1, 1, "Sara Haddad", "0791");
+            saraRow.Country = new Country { NameEn = "Egypt" };
+            t.Db.SaveChanges();
+            var sara = saraRow.PatientId;
             var salim = Patient(t, 1, 2, "Salim Nasser").PatientId;
             var omar = Patient(t, 1, 3, "Omar Saad").PatientId;
             var other = Patient(t, 2, 1, "Sami Other", "0794").PatientId;
             var service = new PatientService(t.Db, new PatientCommonHelper(t.Db, t.ExternalLog, t.ErrorLogger, t.Accessor), t.ExternalLog, t.Mapper, t.ErrorLogger, t.Accessor);
 
-            // Included ids first (another clinic's dropped), then the matches by first name, each once.
+            // Included ids first (another clinic's dropped), then the matches by first name, each once, with their places.
             var found = await service.SearchByTerm(" SA ", $"{sara},{other}", 1, "shows");
             Assert.Equal($"{sara},{omar},{salim}", Ids(found, "PatientId"));
+            Assert.Equal("Egypt", Json(found)[0].GetProperty("Country").GetProperty("NameEn").GetString());
             Assert.Null(await service.SearchByTerm("sa", "1,x", 1, "shows"));
 
             string Mobile(object patient) => Json(patient).GetProperty("Mobile").GetString();
@@ -103,23 +108,24 @@ namespace DoctorService.Tests
             Assert.Null(await service.Search(new PatientSearchModel { Take = 5 }, 1, "hides"));
             Assert.Null(await service.Search(new PatientSearchModel { Take = 5 }, 1, "nobody"));
 
-            // Records of the doctor in whole days; the doctor admin's are stored with doctor id 0.
-            void Record(int clinicId, int patientId, int doctorId, DateTime date) => t.Add(new OperationRecord { ClinicId = clinicId, PatientId = patientId, DoctorId = doctorId, OperationDate = date });
+            // Records in whole days: the doctor's own, or every doctor's in the clinic for the doctor admin.
+            var branch = t.Add(new ClinicBranch { ClinicId = 1, Name = "Main" }).ClinicBranchId;
+            var peel = t.Add(new Operation { ClinicId = 1, Name = "Peeling" }).OperationId;
+            void Record(int clinicId, int patientId, int doctorId, DateTime date) => t.Add(new OperationRecord { ClinicId = clinicId, PatientId = patientId, DoctorId = doctorId, OperationDate = date, ClinicBranchId = branch, OperationId = peel });
             Record(1, sara, doctor, D(1, 9));
             Record(1, omar, doctor, D(3, 18));
             Record(1, salim, doctor, D(4));
-            Record(1, salim, 99, D(2));
-            Record(1, salim, 0, D(2));
-            Record(2, salim, doctor, D(2));
+            Record(1, salim, colleague, D(2));
+            Record(2, other, doctor, D(2));
             PatientOperationRecordSearchModel Model(string name = null) => new() { DateFrom = D(1, 14), DateTo = D(3), PatientName = name, Take = 10 };
             Assert.Equal($"2:{sara},{omar}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "shows"), "PatientId"));
             Assert.Equal($"1:{omar}", Page(await service.PatientsHaveOperationRecords(Model("  OMAR   saad "), 1, "shows"), "PatientId"));
-            Assert.Equal($"1:{salim}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "hides"), "PatientId"));
+            Assert.Equal($"3:{sara},{salim},{omar}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "hides"), "PatientId"));
             Assert.Null(await service.PatientsHaveOperationRecords(Model(), 1, "nobody"));
 
-            t.Add(new MedicalOperation { ClinicId = 1, PatientId = sara, OperationDate = D(1) });
-            t.Add(new MedicalOperation { ClinicId = 1, PatientId = sara, OperationDate = D(5) });
-            t.Add(new MedicalOperation { ClinicId = 1, PatientId = omar, OperationDate = D(9) });
+            t.Add(new MedicalOperation { ClinicId = 1, PatientId = sara, DoctorId = doctor, OperationDate = D(1) });
+            t.Add(new MedicalOperation { ClinicId = 1, PatientId = sara, DoctorId = doctor, OperationDate = D(5) });
+            t.Add(new MedicalOperation { ClinicId = 1, PatientId = omar, DoctorId = doctor, OperationDate = D(9) });
             Assert.Equal("{\"PatientId\":1,\"Code\":1,\"FullName\":\"Sara Haddad\",\"MedicalOperationCount\":2,\"LastMedicalOperationDate\":\"2024-05-05T00:00:00\",\"OperationRecordCount\":1,\"LastOperationRecordDate\":\"2024-05-01T09:00:00\"}",
                 Json(await service.PatientSummary(sara, 1, "shows")).GetRawText());
             Assert.Null(await service.PatientSummary(other, 1, "shows"));

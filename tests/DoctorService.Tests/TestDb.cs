@@ -24,9 +24,9 @@ namespace DoctorService.Tests
         public IExternalApiLoggingService ExternalLog { get; } = new ExternalApiLoggingService();
         public IHttpContextAccessor Accessor { get; } = new HttpContextAccessor();
 
-        public TestDb(bool foreignKeys = true)
+        public TestDb()
         {
-            connection = new SqliteConnection("Data Source=:memory:" + (foreignKeys ? "" : ";Foreign Keys=False"));
+            connection = new SqliteConnection("Data Source=:memory:");
             connection.Open();
             Db = NewContext();
             Db.Database.EnsureCreated();
