@@ -1,6 +1,7 @@
 using Chronicle.Services;
 using HealthyPlusCore.Enums;
 using HealthyPlusCore.Enums.Table;
+using HealthyPlusCore.Helpers;
 using HealthyPlusCore.Models;
 using HealthyPlusCore.Models.MedicalOperationSection;
 using HealthyPlusModel;
@@ -52,6 +53,9 @@ namespace HealthyPlusCommonHelper.MedicalOperationSection
 
         public async Task<SearchResponseViewModel> Search(MedicalOperationSearchModel model, int clinicId, bool showPatientMobile)
         {
+            // DateFrom is moved to 00:00:00 and DateTo to 23:59:59, so both days are fully covered.
+            model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
+            model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
             var query = db.MedicalOperations.AsNoTracking().Where(s => s.ClinicId == clinicId
                 && (model.PatientId == null || s.PatientId == model.PatientId)
                 && (model.DoctorId == null || s.DoctorId == model.DoctorId)

@@ -1,4 +1,5 @@
 using Chronicle.Services;
+using HealthyPlusCore.Helpers;
 using HealthyPlusCore.Models;
 using HealthyPlusCore.Models.StockTransactionSection;
 using HealthyPlusModel;
@@ -17,6 +18,9 @@ namespace HealthyPlusCommonHelper.StockConsumptionSection
 
         public async Task<SearchResponseViewModel> Search(StockConsumptionSearchModel model, int clinicId)
         {
+            // DateFrom is moved to 00:00:00 and DateTo to 23:59:59, so both days are fully covered.
+            model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
+            model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
             var query = db.StockConsumptions.AsNoTracking().Where(s => s.ClinicId == clinicId
                 && (model.DoctorList == null || model.DoctorList.Contains(s.DoctorId))
                 && (model.DrugId == null || s.DrugId == model.DrugId)

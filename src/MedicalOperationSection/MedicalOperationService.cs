@@ -58,11 +58,13 @@ namespace DoctorService.MedicalOperationSection
             try
             {
                 // Earlier notes of the clinic's operations, each text once, to offer while typing.
+                // Lowercasing both sides makes the Contains match case-insensitive.
+                var term = model.Term?.ToLower();
                 var notes = db.MedicalOperations
                     .Where(s => s.ClinicId == clinicId
                         && (model.MedicalOperationTypeId == null || s.MedicalOperationTypeId == model.MedicalOperationTypeId)
                         && s.Notes != null && s.Notes != ""
-                        && (string.IsNullOrEmpty(model.Term) || s.Notes.Contains(model.Term)))
+                        && (string.IsNullOrEmpty(term) || s.Notes.ToLower().Contains(term)))
                     .Select(s => s.Notes)
                     .Distinct();
                 return new SearchResponseViewModel

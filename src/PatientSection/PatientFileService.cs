@@ -41,10 +41,12 @@ namespace DoctorService.PatientSection
         {
             try
             {
+                // Lowercasing both sides makes the name match case-insensitive.
+                var name = model.Name?.ToLower();
                 var query = dbSet.AsNoTracking().Where(s => s.ClinicId == clinicId
                     && (model.PatientId == null || s.PatientId == model.PatientId)
                     && (model.MedicalOperationId == null || s.MedicalOperationId == model.MedicalOperationId)
-                    && (string.IsNullOrEmpty(model.Name) || s.Name.Contains(model.Name)));
+                    && (string.IsNullOrEmpty(name) || s.Name.ToLower().Contains(name)));
                 return new SearchResponseViewModel
                 {
                     Total = await query.CountAsync(),

@@ -31,7 +31,7 @@ namespace DoctorService.Tests
             var byPatient = await service.Search(new PatientFileSearchModel { PatientId = 7, Take = 1 }, 1, "user-1");
             Assert.Equal(2, byPatient.Total);
             Assert.Single((List<PatientFileViewModel>)byPatient.Data);
-            var byOperationAndName = await service.Search(new PatientFileSearchModel { MedicalOperationId = 3, Name = "Sca", Take = 10 }, 1, "user-1");
+            var byOperationAndName = await service.Search(new PatientFileSearchModel { MedicalOperationId = 3, Name = "sCA", Take = 10 }, 1, "user-1");
             Assert.Equal(scan.PatientFileId, Assert.Single((List<PatientFileViewModel>)byOperationAndName.Data).PatientFileId);
         }
 

@@ -257,9 +257,9 @@ namespace DoctorService.Tests
             var c = Clinic(t);
             var gauze = t.Add(new Drug { ClinicId = 1, Name = "Gauze" }).DrugId;
             var gel = t.Add(new Drug { ClinicId = 1, Name = "Gel" }).DrugId;
-            int Use(int clinicId, Doctor d, int drugId, int day) => t.Add(new StockConsumption { ClinicId = clinicId, DoctorId = d.DoctorId, DrugId = drugId, Date = D(day), Count = 1 }).StockConsumptionId;
+            int Use(int clinicId, Doctor d, int drugId, int day, int hour = 0) => t.Add(new StockConsumption { ClinicId = clinicId, DoctorId = d.DoctorId, DrugId = drugId, Date = D(day, hour), Count = 1 }).StockConsumptionId;
             var first = Use(1, c.Doc, gauze, 1);
-            var second = Use(1, c.Doc, gel, 2);
+            var second = Use(1, c.Doc, gel, 3, 15);
             Use(1, c.Doc, gauze, 6);
             Use(1, c.Colleague, gauze, 2);
             Use(2, c.Doc, gauze, 2);
@@ -277,23 +277,23 @@ namespace DoctorService.Tests
             using var t = new TestDb();
             var c = Clinic(t);
             var (laser, procedure) = ((int)MedicalOperationTypeEnum.Laser, (int)MedicalOperationTypeEnum.Procedure);
-            int Add(int clinicId, Patient p, Doctor d, int type, int day, string notes) => t.Add(new MedicalOperation
+            int Add(int clinicId, Patient p, Doctor d, int type, int day, string notes, int hour = 0) => t.Add(new MedicalOperation
             {
-                ClinicId = clinicId, PatientId = p.PatientId, DoctorId = d.DoctorId, MedicalOperationTypeId = type, OperationDate = D(day), Notes = notes
+                ClinicId = clinicId, PatientId = p.PatientId, DoctorId = d.DoctorId, MedicalOperationTypeId = type, OperationDate = D(day, hour), Notes = notes
             }).MedicalOperationId;
             var m1 = Add(1, c.Sara, c.Doc, laser, 1, "Acne scars");
-            var m2 = Add(1, c.Sara, c.Colleague, laser, 3, "acne");
+            var m2 = Add(1, c.Sara, c.Colleague, laser, 3, "acne", 18);
             Add(1, c.Omar, c.Doc, laser, 2, "acne");
             Add(1, c.Sara, c.Doc, procedure, 2, "Acne peel");
             Add(1, c.Sara, c.Doc, laser, 9, "Mole");
             Add(2, c.Other, c.Doc, laser, 2, "Acne other");
             var service = new MedicalOperationService(t.Db, t.ExternalLog, t.Mapper, new MedicalOperationCommonHelper(t.Db, t.ExternalLog, t.ErrorLogger, t.Accessor), new ClinicalNoteAiParser(), t.ErrorLogger, t.Accessor);
 
-            var found = await service.Search(new MedicalOperationSearchModel { PatientId = c.Sara.PatientId, MedicalOperationTypeId = laser, DateFrom = D(1), DateTo = D(5), Take = 10 }, 1, "doc");
+            var found = await service.Search(new MedicalOperationSearchModel { PatientId = c.Sara.PatientId, MedicalOperationTypeId = laser, DateFrom = D(1), DateTo = D(3), Take = 10 }, 1, "doc");
             Assert.Equal($"2:{m2},{m1}", Page(found, "MedicalOperationId"));
 
-            // Distinct laser notes containing the term, in ordinal order, paged after counting.
-            var notes = await service.SuggestByTerm(new SuggestSearchModel { Term = "cne", MedicalOperationTypeId = laser, Skip = 1, Take = 5 }, 1, "doc");
+            // Distinct laser notes containing the term in any letter case, in ordinal order, paged after counting.
+            var notes = await service.SuggestByTerm(new SuggestSearchModel { Term = "ACNE", MedicalOperationTypeId = laser, Skip = 1, Take = 5 }, 1, "doc");
             Assert.Equal("2:[\"acne\"]", notes.Total + ":" + Json(notes.Data).GetRawText());
 
             Assert.Equal(c.Sara.PatientId, Json(await service.CheckPreviousMedicalOperation(procedure, c.Sara.PatientId, 1, "doc")).GetProperty("PatientId").GetInt32());
