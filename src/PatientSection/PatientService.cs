@@ -151,12 +151,15 @@ namespace DoctorService.PatientSection
 
                 List<Patient> include = new List<Patient>();
 
-                var list = await db.Patients
+                // Both queries load the place names that the projection below reads.
+                var patients = db.Patients
                     .Include(s => s.Country)
                     .Include(s => s.Town)
                     .Include(s => s.State)
                     .Include(s => s.Township)
-                    .Include(s => s.HeardAboutUs).Where(s => s.ClinicId == clinicId && (string.IsNullOrEmpty(term)
+                    .Include(s => s.HeardAboutUs);
+
+                var list = await patients.Where(s => s.ClinicId == clinicId && (string.IsNullOrEmpty(term)
                 || s.SearchName.Contains(term) || s.FirstName.Contains(term)
                 || (!string.IsNullOrEmpty(s.SecondName) && s.SecondName.Contains(term))
                 || (!string.IsNullOrEmpty(s.ThirdName) && s.ThirdName.Contains(term))
@@ -168,12 +171,7 @@ namespace DoctorService.PatientSection
                 {
                     // Included ids are still limited to this clinic, so ids from another clinic
                     // are silently dropped.
-                    include = await db.Patients
-                        .Include(s => s.Country)
-                        .Include(s => s.Town)
-                        .Include(s => s.State)
-                        .Include(s => s.Township)
-                        .Include(s => s.HeardAboutUs).Where(s => s.ClinicId == clinicId && ids.Contains(s.PatientId)).AsNoTracking().ToListAsync();
+                    include = await patients.Where(s => s.ClinicId == clinicId && ids.Contains(s.PatientId)).AsNoTracking().ToListAsync();
                 }
 
                 // Explicitly requested patients come first, then up to 20 term matches. Distinct
