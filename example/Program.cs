@@ -8,6 +8,7 @@ using DoctorService.MedicalStaffSection;
 using HealthyPlusCommonHelper;
 using HealthyPlusCommonHelper.MedicalStaffSection;
 using HealthyPlusCore.Enums;
+using HealthyPlusCore.Enums.Table;
 using HealthyPlusCore.Helpers;
 using HealthyPlusCore.Models.Security;
 using HealthyPlusModel;
@@ -59,6 +60,8 @@ db.Database.EnsureDeleted();
 db.Database.EnsureCreated();
 
 // The demo clinic. The doctor is stored before its account, which names it, and then points at it.
+// Sign-in needs the doctor's speciality to work with at least one medical operation type.
+db.MedicalOperationTypeMedicalSpecialities.Add(new MedicalOperationTypeMedicalSpeciality { MedicalSpeciality = MedicalSpecialityEnum.Dietetics, MedicalOperationType = MedicalOperationTypeEnum.MP_DietHistory });
 var clinic = new Clinic { Name = "Demo Clinic", IsActive = true };
 db.Clinics.Add(clinic);
 db.SaveChanges();
@@ -67,6 +70,7 @@ db.ClinicConfigs.Add(new ClinicConfig { ClinicId = clinic.ClinicId, TypeId = Cli
 var doctor = new Doctor { ClinicId = clinic.ClinicId, Code = 1, Name = "Demo Doctor" };
 db.Doctors.Add(doctor);
 db.SaveChanges();
+db.DoctorMedicalSpecialities.Add(new DoctorMedicalSpeciality { DoctorId = doctor.DoctorId, MedicalSpeciality = MedicalSpecialityEnum.Dietetics });
 var user = new DoctorUser
 {
     Id = Guid.NewGuid().ToString(),
@@ -90,4 +94,5 @@ if (answer.IsAuthenticated)
     Console.WriteLine($"Clinic:   {answer.AccessToken.ClinicName}");
     Console.WriteLine($"Expires:  {answer.AccessToken.Expiration:u}");
     Console.WriteLine($"Branches: {answer.AccessToken.Branches.Count}");
+    Console.WriteLine($"Operation types: {string.Join(", ", answer.AccessToken.DoctorMedicalOperationTypes)}");
 }

@@ -131,7 +131,7 @@ namespace DoctorService.MedicalStaffSection
             }
 
             // Retrieve doctor operation types and validate their existence
-            var docMedicalOperation = await doctorService.GetDoctorMedicalOperationType(null);
+            var docMedicalOperation = await doctorService.GetDoctorMedicalOperationType(model.IsValidUserModel.UserId);
             if (docMedicalOperation == null || docMedicalOperation.Count == 0)
             {
                 model.Message = "Doctor does not have any medical operation types assigned.";

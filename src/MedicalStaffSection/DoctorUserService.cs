@@ -37,9 +37,9 @@ namespace DoctorService.MedicalStaffSection
         {
             var masterkey = _configuration["MasterKey"] ?? throw new InvalidOperationException("Master key is not configurad"); 
             IsValidUserModel validUser = new IsValidUserModel();
-            var user = await db.DoctorUsers.FirstOrDefaultAsync(s => s.UserName == username || s.Email == username) ?? throw new Exception("Doctor User Not Found");
+            var user = await db.DoctorUsers.FirstOrDefaultAsync(s => s.UserName == username || s.Email == username);
             
-            if ((!(await ClinicConfig<DoctorConfig>(user.ClinicId, ClinicConfigTypeEnum.DoctorConfig)).EnableLogin))
+            if (user == null || (!(await ClinicConfig<DoctorConfig>(user.ClinicId, ClinicConfigTypeEnum.DoctorConfig)).EnableLogin))
             {
                 return validUser;
             }

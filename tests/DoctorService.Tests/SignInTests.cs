@@ -25,7 +25,7 @@ namespace DoctorService.Tests
         private const string LoginEnabled = "{\"enableLogin\":true}";
 
         /// <summary>
-        /// Clinic 1 with a branch, its doctor Salem (a gynecologist) and his account u1 with password "pass-1".
+        /// Clinic 1 with a branch, its doctor Salem (a gynecologist, whose speciality gives antenatal care) and his account u1 with password "pass-1".
         /// </summary>
         private static DoctorUser Seed(TestDb t, bool active = true, string config = LoginEnabled)
         {
@@ -37,6 +37,7 @@ namespace DoctorService.Tests
             }
             var doctor = t.Add(new Doctor { ClinicId = 1, Code = 7, Name = "Salem", Mobile = "0791", Degree = "MD" });
             t.Add(new DoctorMedicalSpeciality { DoctorId = doctor.DoctorId, MedicalSpeciality = MedicalSpecialityEnum.Gynecology });
+            t.Add(new MedicalOperationTypeMedicalSpeciality { MedicalSpeciality = MedicalSpecialityEnum.Gynecology, MedicalOperationType = MedicalOperationTypeEnum.MP_AntenatalCare });
             var user = t.Add(new DoctorUser { Id = "u1", UserName = "salem", Email = "salem@clinic.test", PasswordHash = IdentityHelper.HashPassword("pass-1"), ClinicId = 1, DoctorId = doctor.DoctorId });
             doctor.UserId = user.Id;
             t.Db.SaveChanges();
@@ -93,7 +94,7 @@ namespace DoctorService.Tests
             var stored = Assert.Single(t.NewContext().DoctorRefreshTokens);
             Assert.Equal((stored.Token, "u1"), (token.Refresh.Token, stored.DoctorId));
             Assert.Equal(("Salem", "salem", MedicalSpecialityEnum.Gynecology), (token.Profile.Name, token.Profile.UserName, Assert.Single(token.Profile.DoctorSpeciality)));
-            Assert.Equal(Enum.GetValues<MedicalOperationTypeEnum>(), token.DoctorMedicalOperationTypes);
+            Assert.Equal(new[] { MedicalOperationTypeEnum.MP_AntenatalCare }, token.DoctorMedicalOperationTypes);
             Assert.Single((System.Collections.IEnumerable)token.Config);
             Assert.Equal("Main", Assert.Single(token.Branches).Name);
             Assert.Equal("Nile Clinic", token.ClinicName);
@@ -123,12 +124,16 @@ namespace DoctorService.Tests
             t.Db.Clinics.Single().IsActive = true;
             t.Db.ClinicConfigs.Single().Json = LoginEnabled;
             t.Db.SaveChanges();
-            foreach (var (username, password) in new[] { ("salem", "wrong"), ("", "pass-1"), ("salem", "") })
+            foreach (var (username, password) in new[] { ("salem", "wrong"), ("", "pass-1"), ("salem", ""), ("nobody", "pass-1") })
             {
                 var answer = await SignIn(t, username, password);
                 Assert.False(answer.IsAuthenticated);
                 Assert.Null(answer.Message);
             }
+            // A doctor whose specialities give no operation types is refused.
+            t.Db.MedicalOperationTypeMedicalSpecialities.RemoveRange(t.Db.MedicalOperationTypeMedicalSpecialities);
+            t.Db.SaveChanges();
+            Assert.Equal("Doctor does not have any medical operation types assigned.", (await SignIn(t, "salem", "pass-1")).Message);
             Assert.Empty(t.Db.DoctorRefreshTokens);
         }
 
@@ -193,7 +198,6 @@ namespace DoctorService.Tests
             var user = Seed(t);
             var otherDoctor = t.Add(new Doctor { ClinicId = 1, Code = 8, Name = "Amal", Mobile = "0792" });
             t.Add(new Doctor { ClinicId = 2, Code = 1, Name = "Salma" });
-            t.Add(new MedicalOperationTypeMedicalSpeciality { MedicalSpeciality = MedicalSpecialityEnum.Gynecology, MedicalOperationType = MedicalOperationTypeEnum.MP_AntenatalCare });
             t.Add(new MedicalOperationTypeMedicalSpeciality { MedicalSpeciality = MedicalSpecialityEnum.Cosmetic, MedicalOperationType = MedicalOperationTypeEnum.Laser });
             var users = Users(t);
 
