@@ -98,7 +98,8 @@ namespace DoctorService.PatientSection
                 // Take.
                 result.Total = await query.CountAsync();
 
-                result.Data = await query.Select(s => new
+                // Pages follow the name, then the id, so each patient falls on one page only.
+                result.Data = await query.OrderBy(s => s.FirstName).ThenBy(s => s.PatientId).Select(s => new
                 {
                     s.PatientId,
                     s.Code,

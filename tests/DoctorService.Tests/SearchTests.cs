@@ -118,9 +118,13 @@ namespace DoctorService.Tests
             Record(1, salim, colleague, D(2));
             Record(2, other, doctor, D(2));
             PatientOperationRecordSearchModel Model(string name = null) => new() { DateFrom = D(1, 14), DateTo = D(3), PatientName = name, Take = 10 };
-            Assert.Equal($"2:{sara},{omar}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "shows"), "PatientId"));
+            Assert.Equal($"2:{omar},{sara}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "shows"), "PatientId"));
             Assert.Equal($"1:{omar}", Page(await service.PatientsHaveOperationRecords(Model("  OMAR   saad "), 1, "shows"), "PatientId"));
-            Assert.Equal($"3:{sara},{salim},{omar}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "hides"), "PatientId"));
+            Assert.Equal($"3:{omar},{salim},{sara}", Page(await service.PatientsHaveOperationRecords(Model(), 1, "hides"), "PatientId"));
+            // Pages follow the first name.
+            var lastPage = Model();
+            (lastPage.Skip, lastPage.Take) = (2, 1);
+            Assert.Equal($"3:{sara}", Page(await service.PatientsHaveOperationRecords(lastPage, 1, "hides"), "PatientId"));
             Assert.Null(await service.PatientsHaveOperationRecords(Model(), 1, "nobody"));
 
             t.Add(new MedicalOperation { ClinicId = 1, PatientId = sara, DoctorId = doctor, OperationDate = D(1) });
