@@ -161,12 +161,8 @@ namespace DoctorService
                 data.ModifiedId = doctorUserId;
                 data.ModifiedDate = DateTime.UtcNow;
 
-                if (!EnableCodeEdit(clinicId))
-                {
-                    // This adds to the shared list, so "Code" stays skipped for later Edit calls
-                    // on this instance. It can also be added more than once.
-                    skipedProperty.Add("Code");
-                }
+                // "Code" is skipped for this call only when the clinic may not edit codes.
+                var skiped = EnableCodeEdit(clinicId) ? skipedProperty : [.. skipedProperty, "Code"];
                 // Returns null when the model has no code, even though ModifiedId and ModifiedDate
                 // were already set on the tracked entity.
                 if (model.Code is null)
@@ -180,7 +176,7 @@ namespace DoctorService
                 foreach (var item in property)
                 {
                     string name = item.Name;
-                    if (!skipedProperty.Contains(name))
+                    if (!skiped.Contains(name))
                     {
                         object value = model.GetType()?.GetProperty(name)?.GetValue(model);
                         data.GetType()?.GetProperty(name)?.SetValue(data, value);
