@@ -59,9 +59,10 @@ var db = scope.ServiceProvider.GetRequiredService<HealthyPlusContext>();
 db.Database.EnsureDeleted();
 db.Database.EnsureCreated();
 
-// The demo clinic. The doctor is stored before its account, which names it, and then points at it.
 // Sign-in needs the doctor's speciality to work with at least one medical operation type.
 db.MedicalOperationTypeMedicalSpecialities.Add(new MedicalOperationTypeMedicalSpeciality { MedicalSpeciality = MedicalSpecialityEnum.Dietetics, MedicalOperationType = MedicalOperationTypeEnum.MP_DietHistory });
+
+// The demo clinic. The doctor is stored before its account, which names it, and then points at it.
 var clinic = new Clinic { Name = "Demo Clinic", IsActive = true };
 db.Clinics.Add(clinic);
 db.SaveChanges();
