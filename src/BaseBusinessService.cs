@@ -82,11 +82,11 @@ namespace DoctorService
             var property = type?.GetProperty(name);
             return property?.GetValue(model);
         }
-        public async Task<int> NextCode(int clientId)
+        public async Task<int> NextCode(int clinicId)
         {
             // The next code is one more than the highest code in this clinic, so codes are
             // numbered per clinic. The first record gets 1.
-            var items = await dbSet.Where(s => s.ClinicId == clientId).OrderByDescending(s => s.Code).FirstOrDefaultAsync();
+            var items = await dbSet.Where(s => s.ClinicId == clinicId).OrderByDescending(s => s.Code).FirstOrDefaultAsync();
             if (items is null)
             {
                 return 1;

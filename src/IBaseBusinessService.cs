@@ -9,7 +9,7 @@ namespace DoctorService
     /// </summary>
     public interface IBaseBusinessService<T1, T2>
     {
-        Task<int> NextCode(int clientId);
+        Task<int> NextCode(int clinicId);
         Task<List<T2>> GetAll(int clinicId, string doctorUserId);
         Task<T2> GetById(int id, int clinicId, string doctorUserId);
         Task<T2> Insert(T2 model, int clinicId, string doctorUserId);

@@ -21,7 +21,7 @@ namespace DoctorService.MedicalStaffSection
 {
     public class DoctorUserService : BaseService, IDoctorUserService
     {
-        IDoctorCommonHelper pg;
+        IDoctorCommonHelper doctorCommonHelper;
         private readonly IConfiguration _configuration;
 
         public DoctorUserService(HealthyPlusContext db, IExternalApiLoggingService externalLogService, IMapper mapper,
@@ -29,7 +29,7 @@ namespace DoctorService.MedicalStaffSection
             IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
 
-            pg = doctorCommonHelper;
+            this.doctorCommonHelper = doctorCommonHelper;
             _configuration = Configuration;
         }
 
@@ -144,7 +144,7 @@ namespace DoctorService.MedicalStaffSection
         {
             try
             {
-                return await pg.SearchByTerm(term, includeIds, clinicId, true);
+                return await doctorCommonHelper.SearchByTerm(term, includeIds, clinicId, true);
             }
             catch (Exception ex)
             {

@@ -7,6 +7,6 @@ namespace DoctorService.MedicineSection
         /// <summary>
         /// Term search over medicines; includeIds is passed as a single string.
         /// </summary>
-        Task<object> SearchByTerm(string term, string includeIds, int clinicId,string dcotorUserId);
+        Task<object> SearchByTerm(string term, string includeIds, int clinicId,string doctorUserId);
     }
 }

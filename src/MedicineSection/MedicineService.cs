@@ -25,7 +25,7 @@ namespace DoctorService.MedicineSection
         /// Returns up to 20 catalogue matches plus every medicine whose id is listed in includeIds,
         /// with the included ones first. On any exception the error is logged and null is returned.
         /// </summary>
-        public async Task<object> SearchByTerm(string term, string includeIds, int clinicId, string dcotorUserId)
+        public async Task<object> SearchByTerm(string term, string includeIds, int clinicId, string doctorUserId)
         {
             try
             {

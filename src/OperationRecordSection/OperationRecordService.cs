@@ -26,7 +26,7 @@ namespace DoctorService.OperationRecordSection
         {
             try
             {
-                var query = await GenerateQurey(model, clinicId, doctorUserId);
+                var query = await GenerateQuery(model, clinicId, doctorUserId);
                 SearchResponseViewModel res = new SearchResponseViewModel();
                 // Total counts the full filtered set before paging, so the client can compute page
                 // count.
@@ -117,7 +117,7 @@ namespace DoctorService.OperationRecordSection
         {
             try
             {
-                var query = await GenerateQurey(model, clinicId, doctorUserId);
+                var query = await GenerateQuery(model, clinicId, doctorUserId);
                 var obj = await query.Select(y => new {
                     y.Cost,
                     y.Count,
@@ -150,7 +150,7 @@ namespace DoctorService.OperationRecordSection
             }
         }
 
-        private async Task<IQueryable<OperationRecord>> GenerateQurey(OperationRecordSearchModel model, int clinicId, string doctorUserId)
+        private async Task<IQueryable<OperationRecord>> GenerateQuery(OperationRecordSearchModel model, int clinicId, string doctorUserId)
         {
             // A missing doctor user throws, which both Search and SearchTotal catch, log and turn
             // into a null result.

@@ -7,7 +7,7 @@ namespace DoctorService.PatientSection
 {
     public interface IPatientService
     {
-        Task<object> SearchByTerm(string term, string includeIds, int clinicId, string dcotorUserId);
+        Task<object> SearchByTerm(string term, string includeIds, int clinicId, string doctorUserId);
 
         Task<object> GetById(int patientId, int clinicId, string doctorUserId);
 

@@ -32,11 +32,11 @@ namespace DoctorService.PatientSection
     /// </summary>
     public class PatientService : BaseService, IPatientService
     {
-        IPatientCommonHelper pa;
+        IPatientCommonHelper patientCommonHelper;
 
         public PatientService(HealthyPlusContext db, IPatientCommonHelper patientCommonHelper, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger, httpContextAccessor)
         {
-            pa = patientCommonHelper;
+            this.patientCommonHelper = patientCommonHelper;
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace DoctorService.PatientSection
                     Type = PatientSummaryTypeEnum.Basic
                 };
 
-                return await pa.PatientSummary(model, clinicId);
+                return await patientCommonHelper.PatientSummary(model, clinicId);
             }
             catch (Exception ex)
             {
@@ -271,7 +271,7 @@ namespace DoctorService.PatientSection
 
                 if (showClinicPatient)
                 {
-                    return await pa.Search(model, clinicId);
+                    return await patientCommonHelper.Search(model, clinicId);
                 };
 
                 return null;
