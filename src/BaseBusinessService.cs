@@ -86,12 +86,12 @@ namespace DoctorService
         {
             // The next code is one more than the highest code in this clinic, so codes are
             // numbered per clinic. The first record gets 1.
-            var items = await dbSet.Where(s => s.ClinicId == clinicId).OrderByDescending(s => s.Code).FirstOrDefaultAsync();
-            if (items is null)
+            var last = await dbSet.Where(s => s.ClinicId == clinicId).OrderByDescending(s => s.Code).FirstOrDefaultAsync();
+            if (last is null)
             {
                 return 1;
             }
-            return items.Code + 1;
+            return last.Code + 1;
         }
         public virtual bool EnableCodeEdit(int clinicId)
         {

@@ -65,8 +65,8 @@ namespace DoctorService.MedicalOperationSection
 
                 model.PatientFiles = patientFiles;
 
-                List<T3> extendedFollowupInterfaces = await db.Set<T3>().Where(s => s.ClinicId == clinicId && s.MedicalOperationId == id).ToListAsync();
-                model.Followup = Mapper.Map<List<T4>>(extendedFollowupInterfaces);
+                List<T3> followups = await db.Set<T3>().Where(s => s.ClinicId == clinicId && s.MedicalOperationId == id).ToListAsync();
+                model.Followup = Mapper.Map<List<T4>>(followups);
                 return model;
             }
             catch (Exception ex)
@@ -96,10 +96,10 @@ namespace DoctorService.MedicalOperationSection
                 {
                     foreach (var item in model.Followup)
                     {
-                        T3 op = Mapper.Map<T3>(item);
-                        op = await Set4C(op, clinicId, doctorUserId);
-                        op.MedicalOperationId = medicalOperation.MedicalOperationId;
-                        await db.Set<T3>().AddAsync(op);
+                        T3 followup = Mapper.Map<T3>(item);
+                        followup = await Set4C(followup, clinicId, doctorUserId);
+                        followup.MedicalOperationId = medicalOperation.MedicalOperationId;
+                        await db.Set<T3>().AddAsync(followup);
                         // Saving per follow-up keeps each insert inside the open transaction; a
                         // failure on any item rolls back the operation and all earlier rows.
                         await db.SaveChangesAsync();
@@ -125,8 +125,8 @@ namespace DoctorService.MedicalOperationSection
             try
             {
                 var entity = await GetById(id, clinicId);
-                var _mo = await db.MedicalOperations.FirstOrDefaultAsync(s => s.MedicalOperationId == id);
-                if (entity == null || _mo == null)
+                var medicalOperation = await db.MedicalOperations.FirstOrDefaultAsync(s => s.MedicalOperationId == id);
+                if (entity == null || medicalOperation == null)
                 {
                     // Either row missing aborts the whole delete and returns false.
                     throw new Exception("Data Not Found");
@@ -134,11 +134,11 @@ namespace DoctorService.MedicalOperationSection
 
                 // Only follow-ups of this clinic are removed; all removals go out in one
                 // SaveChanges so they succeed or fail together.
-                var op = await db.Set<T3>().Where(f => f.MedicalOperationId == id && f.ClinicId == clinicId).ToListAsync();
-                db.Set<T3>().RemoveRange(op);
+                var followups = await db.Set<T3>().Where(f => f.MedicalOperationId == id && f.ClinicId == clinicId).ToListAsync();
+                db.Set<T3>().RemoveRange(followups);
 
                 db.Set<T1>().Remove(entity);
-                db.MedicalOperations.Remove(_mo);
+                db.MedicalOperations.Remove(medicalOperation);
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 return true;

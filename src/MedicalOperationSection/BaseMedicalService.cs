@@ -77,11 +77,11 @@ namespace DoctorService.MedicalOperationSection
             }
 
             var parameter = Expression.Parameter(typeof(Doctor), "s");
-            var departmentProperty = Expression.PropertyOrField(parameter, propertyName);
+            var propertyAccess = Expression.PropertyOrField(parameter, propertyName);
             // The constant is typed to the property's own type so Expression.Equal sees matching
             // operand types. The result is a plain lambda that EF Core can translate to SQL.
-            var departmentConstant = Expression.Constant(doctorUserId, property.PropertyType);
-            var body = Expression.Equal(departmentProperty, departmentConstant);
+            var userIdConstant = Expression.Constant(doctorUserId, property.PropertyType);
+            var body = Expression.Equal(propertyAccess, userIdConstant);
             var lambda = Expression.Lambda<Func<Doctor, bool>>(body, parameter);
 
             // With no match, FirstOrDefaultAsync on the projected id gives the default, 0, not

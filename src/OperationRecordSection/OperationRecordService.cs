@@ -118,7 +118,7 @@ namespace DoctorService.OperationRecordSection
             try
             {
                 var query = await GenerateQuery(model, clinicId, doctorUserId);
-                var obj = await query.Select(y => new {
+                var records = await query.Select(y => new {
                     y.Cost,
                     y.Count,
                     y.Discount,
@@ -135,12 +135,12 @@ namespace DoctorService.OperationRecordSection
                 // balance per record summed; a fully paid record contributes zero.
                 return new
                 {
-                    TotalCost = obj.Sum(y => y.Cost * y.Count - y.Discount),
-                    PerDayTotalCost = obj.Where(s=> s.RelatedToTime && s.EndDate == null).Sum(s => s.Cost * ((DateTime.Today - s.OperationDate).Days + 1)-s.Discount),
-                    ConsumableTotal = obj.Sum(y => y.ConsumableTotal),
-                    DoctorCost = obj.Sum(y => y.DoctorCost),
-                    ProfitTotal = obj.Sum(y => -y.PaidTotal + y.Cost * y.Count- y.Discount),
-                    PaidTotal = obj.Sum(y => y.PaidTotal)
+                    TotalCost = records.Sum(y => y.Cost * y.Count - y.Discount),
+                    PerDayTotalCost = records.Where(s=> s.RelatedToTime && s.EndDate == null).Sum(s => s.Cost * ((DateTime.Today - s.OperationDate).Days + 1)-s.Discount),
+                    ConsumableTotal = records.Sum(y => y.ConsumableTotal),
+                    DoctorCost = records.Sum(y => y.DoctorCost),
+                    ProfitTotal = records.Sum(y => -y.PaidTotal + y.Cost * y.Count- y.Discount),
+                    PaidTotal = records.Sum(y => y.PaidTotal)
                 };
             }
             catch (Exception ex)

@@ -65,7 +65,7 @@ namespace DoctorService.PatientSection
         {
             try
             {
-                bool check = await CheckEnableDoctorToShowPatientNumber(doctorUserId, clinicId);
+                bool showMobile = await CheckEnableDoctorToShowPatientNumber(doctorUserId, clinicId);
 
                 // DateFrom is moved to 00:00:00 and DateTo to 23:59:59, so both days are fully
                 // covered. A range from 1 May to 3 May includes an operation at 3 May 18:00.
@@ -110,8 +110,8 @@ namespace DoctorService.PatientSection
                     s.FullName,
                     s.IdentityCardNumber,
                     s.Address,
-                    Mobile = check ? s.Mobile : null,
-                    Mobile2 = check ? s.Mobile2 : null,
+                    Mobile = showMobile ? s.Mobile : null,
+                    Mobile2 = showMobile ? s.Mobile2 : null,
                     s.Note,
                     s.Email,
                     s.BloodType,
@@ -137,7 +137,7 @@ namespace DoctorService.PatientSection
         {
             try
             {
-                bool check = await CheckEnableDoctorToShowPatientNumber(doctorUserId, clinicId);
+                bool showMobile = await CheckEnableDoctorToShowPatientNumber(doctorUserId, clinicId);
 
                 int[] ids = null;
 
@@ -191,8 +191,8 @@ namespace DoctorService.PatientSection
                         FullName = s.FullName,
                         IdentityCardNumber = s.IdentityCardNumber,
                         Address = s.Address,
-                        Mobile = check ? s.Mobile : null,
-                        Mobile2 = check ? s.Mobile2 : null,
+                        Mobile = showMobile ? s.Mobile : null,
+                        Mobile2 = showMobile ? s.Mobile2 : null,
                         Note = s.Note,
                         Email = s.Email,
                         BloodType = s.BloodType,
@@ -217,7 +217,7 @@ namespace DoctorService.PatientSection
         {
             try
             {
-                bool check = await CheckEnableDoctorToShowPatientNumber(doctorUserId, clinicId);
+                bool showMobile = await CheckEnableDoctorToShowPatientNumber(doctorUserId, clinicId);
 
                 // The projection below filters by both patientId and clinicId, so a patient from
                 // another clinic comes back as null, as if not found.
@@ -235,8 +235,8 @@ namespace DoctorService.PatientSection
                         FullName = s.FullName,
                         IdentityCardNumber = s.IdentityCardNumber,
                         Address = s.Address,
-                        Mobile = check ? s.Mobile : null,
-                        Mobile2 = check ? s.Mobile2 : null,
+                        Mobile = showMobile ? s.Mobile : null,
+                        Mobile2 = showMobile ? s.Mobile2 : null,
                         Note = s.Note,
                         Email = s.Email,
                         BloodType = s.BloodType,

@@ -49,15 +49,15 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
 
                 // A missing antenatal record is allowed. The page then carries only the operation
                 // data and the visits.
-                var tmp = await db.MP_AntenatalCares.Where(s => s.MedicalOperationId == id && s.ClinicId == clinicId).FirstOrDefaultAsync();
+                var antenatalCare = await db.MP_AntenatalCares.Where(s => s.MedicalOperationId == id && s.ClinicId == clinicId).FirstOrDefaultAsync();
                 var followup = await db.MP_AntenatalCareVisits.Where(s => s.ClinicId == clinicId && s.MedicalOperationId == id).ToListAsync();
 
                 var model = new MP_AntenatalCarePageModel();
-                if (tmp != null)
+                if (antenatalCare != null)
                 {
                     // Mapping replaces the empty model. Operation id and code are set after it so
                     // that they always come from the operation row.
-                    model = Mapper.Map<MP_AntenatalCarePageModel>(tmp);
+                    model = Mapper.Map<MP_AntenatalCarePageModel>(antenatalCare);
                 }
                 model.MedicalOperationId = main.MedicalOperationId;
                 model.Code = main.Code;
@@ -199,12 +199,12 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 await EditMedicalOperation(model.MedicalOperation, clinicId, doctorUserId);
 
                 // 🔹 Update / Insert MP_AntenatalCare
-                var tmp = await db.MP_AntenatalCares
+                var antenatalCare = await db.MP_AntenatalCares
                     .FirstOrDefaultAsync(s => s.MedicalOperationId == model.MedicalOperationId && s.ClinicId == clinicId);
 
                 // An operation may exist without its antenatal record, so Edit creates the record
                 // instead of failing.
-                if (tmp == null)
+                if (antenatalCare == null)
                 {
                     // 🔹 Get main operation
                     var operation = await db.MedicalOperations
@@ -224,19 +224,19 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 {
                     // Only these fields are copied. Other columns, including the creation audit
                     // fields, keep their stored values.
-                    tmp.MarriageDuration = model.MarriageDuration;
-                    tmp.Age = model.Age;
-                    tmp.GPA = model.GPA;
-                    tmp.LMP = model.LMP;
-                    tmp.EDD = model.EDD;
-                    tmp.RH = model.RH;
-                    tmp.NVD = model.NVD;
-                    tmp.CS = model.CS;
-                    tmp.MedicalHistory = model.MedicalHistory;
-                    tmp.SurgicalHistory = model.SurgicalHistory;
+                    antenatalCare.MarriageDuration = model.MarriageDuration;
+                    antenatalCare.Age = model.Age;
+                    antenatalCare.GPA = model.GPA;
+                    antenatalCare.LMP = model.LMP;
+                    antenatalCare.EDD = model.EDD;
+                    antenatalCare.RH = model.RH;
+                    antenatalCare.NVD = model.NVD;
+                    antenatalCare.CS = model.CS;
+                    antenatalCare.MedicalHistory = model.MedicalHistory;
+                    antenatalCare.SurgicalHistory = model.SurgicalHistory;
 
                     // Set2M stamps the modification audit fields for the current user.
-                    tmp = BaseCommonHelper.Set2M(tmp, doctorUserId);
+                    antenatalCare = BaseCommonHelper.Set2M(antenatalCare, doctorUserId);
                 }
 
                 // 🔹 Insert / Update Followups

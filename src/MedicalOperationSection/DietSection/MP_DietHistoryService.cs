@@ -40,7 +40,7 @@ namespace DoctorService.MedicalOperationSection.DietSection
                 if (medicalOperation is null)
                     throw new Exception($"Medical operation with id = {id} not found");
 
-                var model = await db.MP_DietHistories
+                var dietHistory = await db.MP_DietHistories
                     .Where(s => s.MedicalOperationId == id && s.ClinicId == clinicId)
                     .FirstOrDefaultAsync();
 
@@ -50,9 +50,9 @@ namespace DoctorService.MedicalOperationSection.DietSection
                 // An operation with no diet history row still returns a view model holding the
                 // operation, followups and files, not null.
                 var resModel = new DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel();
-                if (model != null)
+                if (dietHistory != null)
                 {
-                    resModel = Mapper.Map<DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel>(model);
+                    resModel = Mapper.Map<DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel>(dietHistory);
                 }
                 resModel.MedicalOperationId = medicalOperation.MedicalOperationId;
                 resModel.Code = medicalOperation.Code;
@@ -251,10 +251,10 @@ namespace DoctorService.MedicalOperationSection.DietSection
                 // operation and clinic are ignored.
                 if (model.Followup_Deleted is not null && model.Followup_Deleted.Count > 0)
                 {
-                    var followup_Deleteds = await db.MP_DietHistoryFollowups
+                    var deletedFollowups = await db.MP_DietHistoryFollowups
                         .Where(s => s.MedicalOperationId == model.MedicalOperationId && s.ClinicId == clinicId && model.Followup_Deleted.Contains(s.MP_DietHistoryFollowupId))
                         .ToListAsync();
-                    db.MP_DietHistoryFollowups.RemoveRange(followup_Deleteds);
+                    db.MP_DietHistoryFollowups.RemoveRange(deletedFollowups);
                 }
 
                 // Every tracked change from this method is written in this one save, so the

@@ -143,9 +143,9 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
 
                 if (model.Followup != null && model.Followup.Count > 0)
                 {
-                    foreach (var x in model.Followup)
+                    foreach (var visit in model.Followup)
                     {
-                        var followup = Mapper.Map<MP_FollowUpInfertilityVisit>(x);
+                        var followup = Mapper.Map<MP_FollowUpInfertilityVisit>(visit);
 
                         // Forced to zero so the database assigns a new key, even if the client
                         // sent an id.
@@ -246,7 +246,7 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
 
                 if (model.Followup != null)
                 {
-                    foreach (var x in model.Followup)
+                    foreach (var visit in model.Followup)
                     {
                         // Looked up by operation and clinic as well as id, so a visit id from
                         // another case or clinic is treated as new rather than edited.
@@ -254,14 +254,14 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
                             .FirstOrDefaultAsync(s =>
                                 s.MedicalOperationId == model.MedicalOperationId &&
                                 s.ClinicId == clinicId &&
-                                s.MP_FollowUpInfertilityVisitId == x.MP_FollowUpInfertilityVisitId);
+                                s.MP_FollowUpInfertilityVisitId == visit.MP_FollowUpInfertilityVisitId);
 
                         if (followup == null)
                         {
                             var medicalOperation = await db.MedicalOperations.AsNoTracking()
                                 .FirstOrDefaultAsync(x => x.MedicalOperationId == model.MedicalOperationId);
 
-                            followup = Mapper.Map<MP_FollowUpInfertilityVisit>(x);
+                            followup = Mapper.Map<MP_FollowUpInfertilityVisit>(visit);
 
                             // Reset so a client-supplied id that matched nothing does not become
                             // the inserted key.
@@ -283,16 +283,16 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
                         }
                         else
                         {
-                            followup.Date = x.Date;
-                            followup.OperationId = x.OperationId;
-                            followup.TransferTypeId = x.TransferTypeId;
+                            followup.Date = visit.Date;
+                            followup.OperationId = visit.OperationId;
+                            followup.TransferTypeId = visit.TransferTypeId;
                             // Technique ids are stored as one comma-joined string; for example [2,
                             // 5] becomes "2,5".
-                            followup.TechniqueIds = x.TechniqueIds != null ? string.Join(",", x.TechniqueIds) : null;
-                            followup.NumberOfEmbryos = x.NumberOfEmbryos;
-                            followup.NumberOfTries = x.NumberOfTries;
-                            followup.NumberOfDays = x.NumberOfDays;
-                            followup.Notes = x.Notes;
+                            followup.TechniqueIds = visit.TechniqueIds != null ? string.Join(",", visit.TechniqueIds) : null;
+                            followup.NumberOfEmbryos = visit.NumberOfEmbryos;
+                            followup.NumberOfTries = visit.NumberOfTries;
+                            followup.NumberOfDays = visit.NumberOfDays;
+                            followup.Notes = visit.Notes;
 
                             followup = followup.Set2M(doctorUserId);
                         }
@@ -303,7 +303,7 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
                 {
                     // Scoped to this operation and clinic, so deletion ids of visits belonging to
                     // other cases are silently skipped. Ids not found produce no error.
-                    var items = await db.MP_FollowUpInfertilityVisits
+                    var deletedVisits = await db.MP_FollowUpInfertilityVisits
                         .Where(s =>
                             s.MedicalOperationId == model.MedicalOperationId &&
                             s.ClinicId == clinicId &&
@@ -311,7 +311,7 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
                         )
                         .ToListAsync();
 
-                    db.MP_FollowUpInfertilityVisits.RemoveRange(items);
+                    db.MP_FollowUpInfertilityVisits.RemoveRange(deletedVisits);
                 }
 
                 await db.SaveChangesAsync();

@@ -30,8 +30,8 @@ namespace DoctorService.MedicalOperationSection.PrescriptionSection
         // The prescription must belong to this operation and clinic, and the operation must belong
         // to this patient. Items are loaded with their medicine and dose so the mapped view models
         // carry them.
-        var Data = await db.Prescriptions.Where(p => p.MedicalOperationId == medicalOperationId && p.ClinicId == clinicId && p.MedicalOperation.PatientId == patientId).Include(p => p.PrescriptionItem).ThenInclude(i => i.Medicine).Include(p => p.PrescriptionItem).ThenInclude(i => i.MedicineDose).ToListAsync();
-        return Mapper.Map<List<PrescriptionViewModel>>(Data);
+        var prescriptions = await db.Prescriptions.Where(p => p.MedicalOperationId == medicalOperationId && p.ClinicId == clinicId && p.MedicalOperation.PatientId == patientId).Include(p => p.PrescriptionItem).ThenInclude(i => i.Medicine).Include(p => p.PrescriptionItem).ThenInclude(i => i.MedicineDose).ToListAsync();
+        return Mapper.Map<List<PrescriptionViewModel>>(prescriptions);
       }
       catch (Exception e)
       {
@@ -46,23 +46,23 @@ namespace DoctorService.MedicalOperationSection.PrescriptionSection
       var transaction = db.Database.BeginTransaction();
       try
       {
-        var Model = Mapper.Map<Prescription>(model);
-        Model = await Set4C(Model, clinicId, doctorUserId);
-        foreach (var e in model.PrescriptionItem)
+        var prescription = Mapper.Map<Prescription>(model);
+        prescription = await Set4C(prescription, clinicId, doctorUserId);
+        foreach (var item in model.PrescriptionItem)
         {
-          var mappedEntity = Mapper.Map<PrescriptionItem>(e);
+          var mappedEntity = Mapper.Map<PrescriptionItem>(item);
           mappedEntity.ClinicId = clinicId;
           mappedEntity.CreatedDate = DateTime.UtcNow;
           mappedEntity.CreatedId = doctorUserId;
           // The parent is set as a navigation, not a key, because the prescription has no id until
           // SaveChanges runs. EF Core fills in the key on both rows within that single save.
-          mappedEntity.Prescription = Model;
-          Model.PrescriptionItem.Add(mappedEntity);
+          mappedEntity.Prescription = prescription;
+          prescription.PrescriptionItem.Add(mappedEntity);
         }
-        await db.Prescriptions.AddAsync(Model);
+        await db.Prescriptions.AddAsync(prescription);
         await db.SaveChangesAsync();
         await transaction.CommitAsync();
-        return Mapper.Map<PrescriptionViewModel>(Model);
+        return Mapper.Map<PrescriptionViewModel>(prescription);
       }
       catch (Exception e)
       {
@@ -81,15 +81,15 @@ namespace DoctorService.MedicalOperationSection.PrescriptionSection
       var transaction = db.Database.BeginTransaction();
       try
       {
-        var Model = await db.Prescriptions.Include(p => p.PrescriptionItem).FirstOrDefaultAsync(p => p.PrescriptionId == model.PrescriptionId && p.ClinicId == clinicId) ?? throw new Exception("Prescription not found");
+        var prescription = await db.Prescriptions.Include(p => p.PrescriptionItem).FirstOrDefaultAsync(p => p.PrescriptionId == model.PrescriptionId && p.ClinicId == clinicId) ?? throw new Exception("Prescription not found");
         // The incoming values are copied onto the tracked entity, so EF Core writes only the
         // columns that changed. The clinic filter in the query above stops an edit from reaching
         // another clinic's prescription.
-        Mapper.Map(model, Model);
-        Model.ModifiedDate = DateTime.UtcNow;
-        Model.ModifiedId = doctorUserId;
+        Mapper.Map(model, prescription);
+        prescription.ModifiedDate = DateTime.UtcNow;
+        prescription.ModifiedId = doctorUserId;
 
-        var oldItems = Model.PrescriptionItem.ToList();
+        var oldItems = prescription.PrescriptionItem.ToList();
         var newItems = model.PrescriptionItem;
 
         // Items whose PrescriptionItemId is missing from the incoming list are removed. A new item
@@ -114,14 +114,14 @@ namespace DoctorService.MedicalOperationSection.PrescriptionSection
                 mappedEntity.ClinicId = clinicId;
                 mappedEntity.CreatedDate = DateTime.UtcNow;
                 mappedEntity.CreatedId = doctorUserId;
-                mappedEntity.Prescription = Model;
-                Model.PrescriptionItem.Add(mappedEntity);
+                mappedEntity.Prescription = prescription;
+                prescription.PrescriptionItem.Add(mappedEntity);
             }
         }
 
         await db.SaveChangesAsync();
         await transaction.CommitAsync();
-        return Mapper.Map<PrescriptionViewModel>(Model);
+        return Mapper.Map<PrescriptionViewModel>(prescription);
       }
       catch (Exception e)
       {
@@ -139,11 +139,11 @@ namespace DoctorService.MedicalOperationSection.PrescriptionSection
       var transaction = db.Database.BeginTransaction();
       try
       {
-        var Model =  await db.Prescriptions.Include(p => p.PrescriptionItem).FirstOrDefaultAsync(p => p.PrescriptionId == id && p.ClinicId == clinicId) ?? throw new Exception("Prescription not found");
+        var prescription =  await db.Prescriptions.Include(p => p.PrescriptionItem).FirstOrDefaultAsync(p => p.PrescriptionId == id && p.ClinicId == clinicId) ?? throw new Exception("Prescription not found");
         // The items are removed explicitly before their parent, so the delete does not depend on
         // the database's cascade rules.
-        db.PrescriptionItems.RemoveRange(Model.PrescriptionItem);
-        db.Prescriptions.Remove(Model);
+        db.PrescriptionItems.RemoveRange(prescription.PrescriptionItem);
+        db.Prescriptions.Remove(prescription);
         await db.SaveChangesAsync();
         await transaction.CommitAsync();
         return true;
