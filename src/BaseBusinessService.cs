@@ -129,8 +129,7 @@ namespace DoctorService
         {
             try
             {
-                var result = Mapper.Map<T1>(model);
-                var item = result;
+                var item = Mapper.Map<T1>(model);
                 // When code editing is enabled a supplied code is kept, otherwise one is assigned.
                 // A supplied code is stored as given, so it can repeat an existing one.
                 var code = EnableCodeEdit(clinicId) ? model.Code ?? await NextCode(clinicId) : await NextCode(clinicId);
@@ -142,7 +141,7 @@ namespace DoctorService
                 await db.SaveChangesAsync();
                 // Maps back from the saved entity so the result carries values set during saving,
                 // such as the generated key.
-                model = Mapper.Map<T2>(result);
+                model = Mapper.Map<T2>(item);
                 return model;
             }
             catch (Exception ex)

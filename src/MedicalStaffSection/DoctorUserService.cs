@@ -173,8 +173,6 @@ namespace DoctorService.MedicalStaffSection
                         s.Notes
                     })
                     .FirstOrDefaultAsync();
-                if (doctor == null)
-                    return null;
                 return doctor;
             }
             catch (Exception ex)
@@ -186,8 +184,7 @@ namespace DoctorService.MedicalStaffSection
 
         public async Task<object?> GetClinicConfigration(int clinicId)
         {
-            var t = await db.ClinicConfigs.Where(s => s.ClinicId == clinicId).Select(s => new { s.Json, s.TypeId }).ToListAsync();
-            return t;
+            return await db.ClinicConfigs.Where(s => s.ClinicId == clinicId).Select(s => new { s.Json, s.TypeId }).ToListAsync();
         }
 
         public async Task<ClinicViewModel?> GetClinicById(int clinicId)

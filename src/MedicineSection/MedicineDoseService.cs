@@ -18,7 +18,6 @@ namespace DoctorService.MedicineSection
             IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger,
                 httpContextAccessor)
         {
-            ;
         }
     }
 }

@@ -18,7 +18,6 @@ namespace DoctorService.MedicineSection
             IHttpContextAccessor httpContextAccessor) : base(db, externalLogService, mapper, errorLogger,
                 httpContextAccessor)
         {
-            ;
         }
 
         /// <summary>
@@ -51,7 +50,7 @@ namespace DoctorService.MedicineSection
                 var list = await db.Medicines
                                  .Where(s => string.IsNullOrEmpty(term) ||
                                              s.TradeName.ToLower().Contains(term) ||
-                                             s.Title.ToLower().ToLower().Contains(term) ||
+                                             s.Title.ToLower().Contains(term) ||
                                              s.ScientificName.ToLower().Contains(term))
                                  .OrderBy(s => s.Title)
                                  .Take(20)
@@ -81,7 +80,7 @@ namespace DoctorService.MedicineSection
                         s.Image,
                         s.Description,
                         s.Title
-                    }).Distinct(); ;
+                    }).Distinct();
 
             }
 

@@ -272,7 +272,7 @@ namespace DoctorService.PatientSection
                 if (showClinicPatient)
                 {
                     return await patientCommonHelper.Search(model, clinicId);
-                };
+                }
 
                 return null;
             }

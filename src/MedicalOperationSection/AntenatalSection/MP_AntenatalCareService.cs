@@ -323,13 +323,11 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 await transaction.CommitAsync();
 
                 // 🔹 Return updated data
-                var result = await GetById(
+                return await GetById(
                     model.MedicalOperationId.Value,
                     clinicId,
                     doctorUserId
                 );
-
-                return result;
             }
             catch (Exception ex)
             {

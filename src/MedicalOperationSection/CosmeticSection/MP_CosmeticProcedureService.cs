@@ -48,9 +48,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
             {
                 // The false flag is passed as the helper's third argument; the clinicUserId
                 // parameter is not used here.
-                object entityViewModel = await procedureCommonHelper.View(id, clinicId, false);
-
-                return entityViewModel;
+                return await procedureCommonHelper.View(id, clinicId, false);
             }
             catch (Exception ex)
             {
@@ -85,9 +83,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
                 await transaction.CommitAsync();
 
                 // Reloads only after commit, so the returned page shows the stored state.
-                var pageModel = await GetById(data.MedicalOperationId, clinicId, doctorUserId);
-
-                return pageModel;
+                return await GetById(data.MedicalOperationId, clinicId, doctorUserId);
             }
             catch (Exception ex)
             {

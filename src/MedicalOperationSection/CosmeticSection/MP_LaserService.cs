@@ -47,9 +47,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
             try
             {
                 // Errors are caught below, so callers get null rather than an exception.
-                object entityViewModel = await laserCommonHelper.View(id, clinicId, false);
-
-                return entityViewModel;
+                return await laserCommonHelper.View(id, clinicId, false);
             }
             catch (Exception ex)
             {
@@ -80,9 +78,7 @@ namespace DoctorService.MedicalOperationSection.CosmeticSection
 
                 // Runs after commit, so a failed reload does not roll back data that is already
                 // saved.
-                var pageModel = await GetById(data.MedicalOperationId, clinicId, doctorUserId);
-
-                return pageModel;
+                return await GetById(data.MedicalOperationId, clinicId, doctorUserId);
             }
             catch (Exception ex)
             {
