@@ -86,11 +86,10 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
 
         public async Task<MP_AntenatalCarePageModel> Insert(MP_AntenatalCarePageModel model, int clinicId, string doctorUserId)
         {
-            // 🔥 Use DbContext transaction
+            // Use DbContext transaction
             await using var transaction = await db.Database.BeginTransactionAsync();
             try
             {
-                // 🔹 Fix doctor id
                 if (model.MedicalOperation == null)
                 {
                     throw new Exception("MedicalOperation is required");
@@ -123,16 +122,16 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 // Falls back to 0 when the operation has no branch.
                 main.ClinicBranchId = operation?.ClinicBranchId ?? 0;
 
-                // 🔹 Set audit fields
+                // Set audit fields
                 main = await Set4C(main, clinicId, doctorUserId);
 
                 main.CreatedByType = userType;
                 db.MP_AntenatalCares.Add(main);
 
-                // 🔥 Save main first (generate ID)
+                // Save main first (generate ID)
                 await db.SaveChangesAsync();
 
-                // 🔹 Followup insert
+                // Followup insert
                 if (model.Followup != null && model.Followup.Count > 0)
                 {
                     foreach (var item in model.Followup)
@@ -157,10 +156,10 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 // here also undoes the operation and the main record.
                 await db.SaveChangesAsync();
 
-                // 🔥 Commit transaction
+                // Commit transaction
                 await transaction.CommitAsync();
 
-                // 🔹 Return updated data
+                // Return updated data
                 return await GetById(operation.MedicalOperationId, clinicId, doctorUserId);
             }
             catch (Exception ex)
@@ -180,12 +179,11 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 return null;
             }
 
-            // 🔥 Transaction with ROLLBACK
+            // Transaction with ROLLBACK
             await using var transaction = await db.Database.BeginTransactionAsync();
 
             try
             {
-                // 🔹 Fix doctor id
                 if (model.MedicalOperation == null)
                 {
                     throw new Exception("MedicalOperation is required");
@@ -195,10 +193,10 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
 
                 var userType = await ResolveUserType(doctorUserId);
 
-                // 🔹 Update Operation
+                // Update Operation
                 await EditMedicalOperation(model.MedicalOperation, clinicId, doctorUserId);
 
-                // 🔹 Update / Insert MP_AntenatalCare
+                // Update / Insert MP_AntenatalCare
                 var antenatalCare = await db.MP_AntenatalCares
                     .FirstOrDefaultAsync(s => s.MedicalOperationId == model.MedicalOperationId && s.ClinicId == clinicId);
 
@@ -206,7 +204,7 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                 // instead of failing.
                 if (antenatalCare == null)
                 {
-                    // 🔹 Get main operation
+                    // Get main operation
                     var operation = await db.MedicalOperations
                         .AsNoTracking()
                         .FirstOrDefaultAsync(x => x.MedicalOperationId == model.MedicalOperationId && x.ClinicId == clinicId);
@@ -239,7 +237,7 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                     antenatalCare = BaseCommonHelper.Set2M(antenatalCare, doctorUserId);
                 }
 
-                // 🔹 Insert / Update Followups
+                // Insert / Update Followups
                 if (model.Followup != null && model.Followup.Count > 0)
                 {
                     foreach (var item in model.Followup)
@@ -296,7 +294,7 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                     }
                 }
 
-                // 🔹 Delete follow-ups
+                // Delete follow-ups
                 if (model.Followup_Deleted != null && model.Followup_Deleted.Count > 0)
                 {
                     // Deletion is limited to this clinic and operation. Ids that match nothing are
@@ -316,13 +314,13 @@ namespace DoctorService.MedicalOperationSection.AntenatalSection
                     }
                 }
 
-                // 🔥 Final save
+                // Final save
                 await db.SaveChangesAsync();
 
-                // 🔥 Commit
+                // Commit
                 await transaction.CommitAsync();
 
-                // 🔹 Return updated data
+                // Return updated data
                 return await GetById(
                     model.MedicalOperationId.Value,
                     clinicId,
