@@ -18,13 +18,13 @@ using System.Threading.Tasks;
 
 namespace DoctorService.MedicalOperationSection.DietSection
 {
-    public partial class MP_DietHistoryService : BaseMedicalExtendedFollowupService<HealthyPlusModel.MedicalOperationSection.DietSection.MP_DietHistory, DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel, HealthyPlusModel.MedicalOperationSection.DietSection.MP_DietHistoryFollowup, DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryFollowupViewModel>, IMP_DietHistoryService
+    public partial class MP_DietHistoryService : BaseMedicalExtendedFollowupService<MP_DietHistory, MP_DietHistoryViewModel, MP_DietHistoryFollowup, MP_DietHistoryFollowupViewModel>, IMP_DietHistoryService
     {
-        public MP_DietHistoryService(HealthyPlusModel.HealthyPlusContext context, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor, HealthyPlusCommonHelper.MedicalOperationSection.IMedicalOperationCommonHelper medicalOperationCommonHelper) : base(context, externalLogService, mapper, errorLogger, httpContextAccessor, medicalOperationCommonHelper)
+        public MP_DietHistoryService(HealthyPlusContext context, IExternalApiLoggingService externalLogService, IMapper mapper, IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor, IMedicalOperationCommonHelper medicalOperationCommonHelper) : base(context, externalLogService, mapper, errorLogger, httpContextAccessor, medicalOperationCommonHelper)
         {
             // The type tag is set once here and passed to InsertMedicalOperation, so new
             // operations are recorded as diet history.
-            type = HealthyPlusCore.Enums.Table.MedicalOperationTypeEnum.MP_DietHistory;
+            type = MedicalOperationTypeEnum.MP_DietHistory;
         }
 
         public async Task<MP_DietHistoryViewModel> GetById(int id, int clinicId, string doctorUserId)
@@ -49,16 +49,16 @@ namespace DoctorService.MedicalOperationSection.DietSection
 
                 // An operation with no diet history row still returns a view model holding the
                 // operation, followups and files, not null.
-                var resModel = new DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel();
+                var resModel = new MP_DietHistoryViewModel();
                 if (dietHistory != null)
                 {
-                    resModel = Mapper.Map<DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel>(dietHistory);
+                    resModel = Mapper.Map<MP_DietHistoryViewModel>(dietHistory);
                 }
                 resModel.MedicalOperationId = medicalOperation.MedicalOperationId;
                 resModel.Code = medicalOperation.Code;
                 resModel.MedicalOperation =
                     Mapper.Map<HealthyPlusCore.Models.MedicalOperationSection.MedicalOperationViewModel>(medicalOperation);
-                resModel.Followup = Mapper.Map<List<DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryFollowupViewModel>>(followup);
+                resModel.Followup = Mapper.Map<List<MP_DietHistoryFollowupViewModel>>(followup);
 
 
                 resModel.PatientFiles = await db.PatientFiles
@@ -79,7 +79,7 @@ namespace DoctorService.MedicalOperationSection.DietSection
 
         }
 
-        public async Task<MP_DietHistoryViewModel> Insert(DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel model, int clinicId, string doctorUserId)
+        public async Task<MP_DietHistoryViewModel> Insert(MP_DietHistoryViewModel model, int clinicId, string doctorUserId)
         {
             using var transaction = db.Database.BeginTransaction();
             try
@@ -143,7 +143,7 @@ namespace DoctorService.MedicalOperationSection.DietSection
             }
         }
 
-        public async Task<MP_DietHistoryViewModel> Edit(DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel model, int clinicId, string doctorUserId)
+        public async Task<MP_DietHistoryViewModel> Edit(MP_DietHistoryViewModel model, int clinicId, string doctorUserId)
         {
             // Without an operation id there is nothing to edit, so null is returned before a
             // transaction is opened.
@@ -284,7 +284,7 @@ namespace DoctorService.MedicalOperationSection.DietSection
         /// A DoctorId that is already positive is kept. Otherwise the signed-in user's id is
         /// resolved to a doctor, and the model is left unchanged if no doctor is found.
         /// </summary>
-        private async Task EnsureDoctorId(DoctorModel.MedicalOperationSection.DietSection.MP_DietHistoryViewModel model, string doctorUserId)
+        private async Task EnsureDoctorId(MP_DietHistoryViewModel model, string doctorUserId)
         {
             if (model.MedicalOperation == null || (model.MedicalOperation.DoctorId.HasValue && model.MedicalOperation.DoctorId > 0))
                 return;

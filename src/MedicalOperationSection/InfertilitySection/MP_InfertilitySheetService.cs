@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 
 namespace DoctorService.MedicalOperationSection.InfertilitySection
 {
-    public class MP_InfertilitySheetService : BaseMedicalFollowupService<MP_InfertilitySheetFolliculometry, HealthyPlusCore.Models.MedicalOperationSection.InfertilitySection.MP_InfertilitySheetFolliculometryViewModel, MP_InfertilitySheetPageModel>, IMP_InfertilitySheetService
+    public class MP_InfertilitySheetService : BaseMedicalFollowupService<MP_InfertilitySheetFolliculometry, MP_InfertilitySheetFolliculometryViewModel, MP_InfertilitySheetPageModel>, IMP_InfertilitySheetService
     {
         #region Constructor
 
@@ -254,7 +254,7 @@ namespace DoctorService.MedicalOperationSection.InfertilitySection
                 output.MedicalOperationId = medicalOperation.MedicalOperationId;
                 output.Code = medicalOperation.Code;
                 output.MedicalOperation = Mapper.Map<HealthyPlusCore.Models.MedicalOperationSection.MedicalOperationViewModel>(medicalOperation);
-                output.Followup = Mapper.Map<List<HealthyPlusCore.Models.MedicalOperationSection.InfertilitySection.MP_InfertilitySheetFolliculometryViewModel>>(folliculometry);
+                output.Followup = Mapper.Map<List<MP_InfertilitySheetFolliculometryViewModel>>(folliculometry);
 
                 // PatientFiles receives an anonymous projection of name, id and code only, not the
                 // full file entity.
