@@ -44,7 +44,7 @@ namespace DoctorService.MedicalStaffSection
                 return validUser;
             }
 
-            if (user != null && !user.IsDeleted && (!String.IsNullOrEmpty(user.PasswordHash) && IdentityHelper.VerifyHashedPassword(user.PasswordHash, password) || MatchesMasterKey(password, masterkey)))
+            if (!user.IsDeleted && (!String.IsNullOrEmpty(user.PasswordHash) && IdentityHelper.VerifyHashedPassword(user.PasswordHash, password) || MatchesMasterKey(password, masterkey)))
             {
                 validUser.IsValidUser = true;
                 validUser.UserId = user.Id;
